@@ -1,0 +1,10 @@
+using System.Xml.Linq;
+
+namespace PacketTypes
+{
+    public interface IXmlParsable
+    {
+        void Parse(XElement data);
+        XElement Build();
+    }
+}

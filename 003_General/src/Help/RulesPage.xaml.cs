@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using General.Resources;
+
+namespace General.Help
+{
+    public partial class RulesPage : PhoneApplicationPage
+    {
+        // Конструктор
+        public RulesPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace General.UI
+{
+    public delegate void ShowAdDelegate();
+}

@@ -1,0 +1,6 @@
+using General.GameClasses;
+
+namespace General.Utils
+{
+    public delegate void KillEventHandler(Country killer, Country dead);
+}
