@@ -189,7 +189,6 @@ namespace PacketTypes
 	using PacketTypes.Packets.GameHall;
 	using PacketTypes.Packets.Authorization;
 	
-   public delegate void ParseFailedEvent(string packetSignHeader, Exception e);
 
     public static class PacketParser
     {
