@@ -28,6 +28,7 @@ namespace ZalnoRen
         /// lifecycle handlers.
         /// </summary>
         private static readonly Api _instance = new Api();
+        static Api() { }
 
         private Api()
         {

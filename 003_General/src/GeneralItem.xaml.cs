@@ -28,7 +28,7 @@ namespace General
             if(warlord == null) return;
 
             // Land warlords show Soldiers; every other type shows Ships.
-            if (warlord.Type == GenType.Land)
+            if (warlord.Type == GenType.General)
             {
                 var b = new Binding("Soldiers") { Source = warlord };
                 ArmyTB.SetBinding(TextBlock.TextProperty, b);

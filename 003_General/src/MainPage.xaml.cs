@@ -438,6 +438,16 @@ namespace General
         {
             SocWindow.Visibility = Visibility.Visible;
         }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+            (App.Current as App).RootFrame.Navigate(new Uri("/InfoHelp.xaml", UriKind.Relative));
+        }
+
+        private void Rules_Click(object sender, RoutedEventArgs e)
+        {
+            (App.Current as App).RootFrame.Navigate(new Uri("/Help/RulesPage.xaml", UriKind.Relative));
+        }
     
         private void PhoneApplicationPage_BackKeyPress(object sender, System.ComponentModel.CancelEventArgs e)
         {

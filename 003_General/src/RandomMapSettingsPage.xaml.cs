@@ -20,14 +20,14 @@ namespace General
         {
             InitializeComponent();
             CountryNumSlider.Minimum = Math.Max(Game.humPlayers, 2);
-            if ((Game.Difficulty == Game.DifficultyType.Hard))
+            if ((Game.Difficulty == 3))
             {
                 CountryNumSlider.Value = 20;
                 CountryNumSlider.IsEnabled = false;
                 MapSizeSlider.Value = 150;
                 MapSizeSlider.IsEnabled = false;
             }
-            else if ((Game.Difficulty == Game.DifficultyType.Tutorial))
+            else if ((Game.Difficulty == 1))
             {
                 CountryNumSlider.Value = 5;
                 CountryNumSlider.Maximum = 5;
@@ -74,7 +74,7 @@ namespace General
             AppSettings.MapSize = (int)Math.Round(MapSizeSlider.Value);
             AppSettings.WaterAmount = (int)Math.Round(WaterAmountSlider.Value);
             Game.NewGame();
-            Game.GameType = PacketTypes.GameTypes.singlePlayer;
+            Game.GameType = PacketTypes.GameTypes.random;
             if (!Game.IsOnline)
                 App.GotoCountrySelectionPage();
             else

@@ -180,7 +180,7 @@ namespace General
             AppSettings.MapSize = (int)Math.Round(MapSizeSlider.Value);
 
             Game.NewGame();
-            Game.GameType = PacketTypes.GameTypes.RealMap;
+            Game.GameType = PacketTypes.GameTypes.real;
 
             if (!Game.IsOnline)
             {

@@ -11,7 +11,6 @@ using PacketTypes.Packets.InGame;
 using PacketTypes.Packets.Other;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace General.Tests
 {
@@ -181,12 +180,12 @@ namespace General.Tests
         public void MapEncodingRoundTripsAndRefusesWrongSizes()
         {
             byte[] map = { 0, 0, 0, 3, 3, 129, 129, 129, 129, 0, 2, 2, 2, 2, 2, 2 };
-            string code = Utils.EncodeMap(map);
+            string code = PacketTypes.Utils.EncodeMap(map);
             Assert.Equal("A3D2b4AC6", code);
-            Assert.Equal(map, Utils.DecodeMap(code, 4));
-            Assert.ThrowsAny<Exception>(() => Utils.DecodeMap("A3D2b4AC5", 4));
-            Assert.ThrowsAny<Exception>(() => Utils.DecodeMap("A3D2b4AC7", 4));
-            Assert.ThrowsAny<Exception>(() => Utils.DecodeMap("A99999999", 4));
+            Assert.Equal(map, PacketTypes.Utils.DecodeMap(code, 4));
+            Assert.ThrowsAny<Exception>(() => PacketTypes.Utils.DecodeMap("A3D2b4AC5", 4));
+            Assert.ThrowsAny<Exception>(() => PacketTypes.Utils.DecodeMap("A3D2b4AC7", 4));
+            Assert.ThrowsAny<Exception>(() => PacketTypes.Utils.DecodeMap("A99999999", 4));
         }
     }
 }

@@ -97,13 +97,13 @@ namespace ZalnoRen.Common
             return value;
         }
 
-        public DateTime ReadFlurryTimeStamp()
+        public DateTime ReadTalvivikTimeStamp()
         {
             // Convert timestamp for the server.
             long time = ReadInt64();
 
             DateTime epoch = new DateTime(1970, 1, 1);
-            // Reverses WriteFlurryTimeStamp: the stored milliseconds are added to the epoch
+            // Reverses WriteTalvivikTimeStamp: the stored milliseconds are added to the epoch
             // converted to UTC, and the result is returned in local time.
             DateTime date = epoch.ToUniversalTime().Add(TimeSpan.FromMilliseconds(time)).ToLocalTime();
 

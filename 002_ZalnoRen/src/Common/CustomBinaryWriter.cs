@@ -86,12 +86,12 @@ namespace ZalnoRen.Common
             }
         }
 
-        public void WriteFlurryTimeStamp(DateTime time)
+        public void WriteTalvivikTimeStamp(DateTime time)
         {
             // Convert timestamp for the server.
             DateTime universalTime = time.ToUniversalTime();
             // Milliseconds between the UTC time and the epoch, which also goes through
-            // ToUniversalTime; ReadFlurryTimeStamp adds them back to the same converted epoch.
+            // ToUniversalTime; ReadTalvivikTimeStamp adds them back to the same converted epoch.
             long unixTime = (long)universalTime.Subtract(new DateTime(1970, 1, 1).ToUniversalTime()).TotalMilliseconds;
             Write(unixTime);
         }

@@ -3,7 +3,6 @@
  * SessionManager calls it on a background thread when a new session starts.
  */
 using ZalnoRen.Models;
-using System.Net.NetworkInformation;
 using System.Windows.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Controls;

@@ -124,6 +124,7 @@ namespace ZalnoRen.Models
             EventLogComplete = reader.ReadBoolean();
             NumErrors = reader.ReadInt32();
             ErrorLogs = reader.ReadList<ErrorLog>();
+            reader.ReadUInt16();
             Debugger.Log("Read Session: End.");
         }
 

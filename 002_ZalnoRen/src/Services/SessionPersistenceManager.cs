@@ -112,6 +112,7 @@ namespace ZalnoRen.Services
         #region Singleton Instance
 
         private static readonly SessionPersistenceManager _instance = new SessionPersistenceManager();
+        static SessionPersistenceManager() { }
 
         #endregion
     }

@@ -1,6 +1,5 @@
 using General.LangRes;
 using System.Windows.Controls;
-using General.UI;
 using Microsoft.Phone.Net.NetworkInformation;
 
 namespace General.GameClasses

@@ -1,6 +1,5 @@
 namespace General.GameClasses
 {
-    public delegate void GameOverEventHandler(Country winner);
     public delegate void NextTurnEventHandler(Country player);
     public delegate void Hire(int count);
     public delegate void Fire(int count);

@@ -81,7 +81,7 @@ namespace General.GameClasses
         {
             get
             {
-                return _freeSoldiers + country.WarLords.Where(gen => gen.Type == GenType.LandGen)
+                return _freeSoldiers + country.WarLords.Where(gen => gen.Type == GenType.General)
                     .Sum(gen => gen.Soldiers);
             }
         }
@@ -90,7 +90,7 @@ namespace General.GameClasses
         {
             get
             {
-                return _freeShips + country.WarLords.Where(gen => gen.Type == GenType.SeaGen)
+                return _freeShips + country.WarLords.Where(gen => gen.Type == GenType.Admiral)
                     .Sum(gen => gen.Ships);
             }
         }
@@ -289,7 +289,7 @@ namespace General.GameClasses
                 {
                     warlord.Units -= 1;
 
-                    if (warlord.Type == GenType.SeaGen)
+                    if (warlord.Type == GenType.Admiral)
                     {
                         exPir++;
                         break;

@@ -128,6 +128,8 @@ namespace General.GameClasses
         public static void NewGame()
         {
             SavesCount = 0;
+            IsGameStarted = false;
+            Winner = null;
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Linq;
 using Microsoft.Phone.Controls;
 using System.Windows.Shapes;
-using ClientPacketTypes;
 
 namespace General.UI
 {

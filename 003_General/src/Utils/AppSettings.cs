@@ -143,7 +143,7 @@ namespace General.Utils
         {
             get
             {
-                return GetValueOrDefault<TimeLimits>("OnlineGameTimeLimit", TimeLimits.Unlimited);
+                return GetValueOrDefault<TimeLimits>("OnlineGameTimeLimit", TimeLimits.nolimit);
             }
             set
             {

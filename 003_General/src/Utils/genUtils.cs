@@ -117,6 +117,7 @@ namespace General.Utils
                 Game.world.Countries[i].CountriesKilled = country.CountriesKilled;
                 Game.world.Countries[i].RulerName = country.RulerName;
                 Game.world.Countries[i].IsRuledByAI = (country.IsRuledByAI != 0);
+                if (country.IsRuledByAI != 0) Game.world.Countries[i].ai.type = (AItype)country.IsRuledByAI;
                 Game.world.Countries[i].Eco.Peasants = country.Peasants;
                 Game.world.Countries[i].Eco.FreeScientists = country.FreeScientists;
                 Game.world.Countries[i].Eco.FreeShips = country.FreeShips;
@@ -264,7 +265,7 @@ namespace General.Utils
                     for (int i = 0; i < curCountry.WarLords.Count; i++)
                     {
                         var l = curCountry.WarLords[i];
-                        savedCountry.Warlords += (l.Type == GenType.Army) ? "A," : "G,";
+                        savedCountry.Warlords += (l.Type == GenType.Admiral) ? "A," : "G,";
                         savedCountry.Warlords += GetGeneralNameID(l.Name) + ",";
                         savedCountry.Warlords += l.Age + ",";
                         savedCountry.Warlords += l.Morale + ",";

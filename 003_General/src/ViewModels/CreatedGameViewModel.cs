@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Device.Location;
 using System.Linq;
 using System.Net.Sockets;
-using System.Windows.Controls.Maps;
 using General.GameClasses;
 using General.LangRes;
 using General.Utils;
@@ -19,8 +18,6 @@ using System.Windows.Threading;
 
 namespace General.ViewModels
 {
-    public delegate void GameJoinedEvent(object sender);
-
     public class CreatedGameViewModel : NetViewModel
     {
 
@@ -111,11 +108,11 @@ namespace General.ViewModels
                 if (Info == null) return "";
                 switch (Info.Type)
                 {
-                    case PacketTypes.GameTypes.Loaded:
+                    case PacketTypes.GameTypes.loaded:
                         return Lang.Loaded;
-                    case PacketTypes.GameTypes.Random:
+                    case PacketTypes.GameTypes.random:
                         return Lang.Random;
-                    case PacketTypes.GameTypes.Real:
+                    case PacketTypes.GameTypes.real:
                         return Lang.Real;
                     default:
                         return General.GameClasses.Game.GameType.ToString();

@@ -29,15 +29,15 @@ namespace General.ViewModels
             {
                 switch (userState)
                 {
-                    case UserState.none:
+                    case UserState.notJoin:
                         {
                             return new ImageBrush { ImageSource = new BitmapImage(new Uri("/General;component/Images/Icons/GreyLight.png", UriKind.Relative)) };
                         }
-                    case UserState.ready:// green light
+                    case UserState.Moved:// green light
                         {
                             return new ImageBrush { ImageSource = new BitmapImage(new Uri("/General;component/Images/Icons/GreenLight.png", UriKind.Relative)) };
                         }
-                    case UserState.notready:// red light
+                    case UserState.notMoved:// red light
                         {
                             return new ImageBrush { ImageSource = new BitmapImage(new Uri("/General;component/Images/Icons/RedLight.png", UriKind.Relative)) };
                         }
@@ -53,13 +53,13 @@ namespace General.ViewModels
                 ret += " - " + CurrentTurn + " " + Lang.Year;
             switch (TimeLimit)
             {
-                case TimeLimits.NoLimit:
+                case TimeLimits.nolimit:
                     ret += " - " + Lang._023_NoLimit;
                     break;
-                case TimeLimits.Limit2Minutes:
+                case TimeLimits.oneMin:
                     ret += " - " + Lang._021_1min;
                     break;
-                case TimeLimits.Limit5Minutes:
+                case TimeLimits.fiveMin:
                     ret += " - " + Lang._022_5min;
                     break;
             }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using General.OnlineGameClasses;
 using PacketTypes;
-using PacketTypes.Packets.Base;
+using PacketTypes.Packets;
 using PacketTypes.Packets.GameHall;
 using Microsoft.Phone.Notification;
 using PacketTypes.Packets.Other;
@@ -85,7 +85,7 @@ namespace General.ViewModels
         {
             get
             {
-                var list = new ObservableCollection<ExtendedGameInfo>(All_GamesList.Where(g => g.userState != UserState.NotJoined));
+                var list = new ObservableCollection<ExtendedGameInfo>(All_GamesList.Where(g => g.userState != UserState.notJoin));
                 return list;
             }
         }
@@ -129,6 +129,42 @@ namespace General.ViewModels
         protected override void _netManager_Connected(bool isSuccessfully)
         {
             base._netManager_Connected(isSuccessfully);
+        }
+
+        protected override void NetManagerPacketReceived(Packet packet)
+        {
+            if (packet is WelcomePacket)
+            {
+                PlayersOnline = ((WelcomePacket)packet).OnlinePlayers;
+                dispatcher.BeginInvoke(() => AskGames());
+            }
+            else if (packet is OnlinePacket)
+                PlayersOnline = ((OnlinePacket)packet).PlayersOnline;
+            else if (packet is CreatedGamesPacket)
+                dispatcher.BeginInvoke(() =>
+                {
+                    foreach (var game in ((CreatedGamesPacket)packet).CreatedGames)
+                        All_GamesList.Add(new ExtendedGameInfo(game));
+                    OnPropertyChanged("SelectedGamesList");
+                });
+            else if (packet is NewGameCreatedPacket)
+                dispatcher.BeginInvoke(() =>
+                {
+                    All_GamesList.Add(new ExtendedGameInfo(((NewGameCreatedPacket)packet).Info));
+                    OnPropertyChanged("SelectedGamesList");
+                });
+            else if (packet is RemoveGamePacket)
+                dispatcher.BeginInvoke(() => RemoveGame((RemoveGamePacket)packet));
+            else if (packet is JoinedPacket)
+                onJoinedPacket((JoinedPacket)packet);
+            else if (packet is TurnResultPacket)
+                onResumePacket((TurnResultPacket)packet);
+            else if (packet is TopScoresPacket)
+                onTopScoresReceive((TopScoresPacket)packet);
+            else if (packet is MessagePacket)
+                onChatMessage((MessagePacket)packet);
+            else if (packet is PlayerJoinedPacket)
+                App.CreatedGameVM.onPlayerJoined((PlayerJoinedPacket)packet);
         }
 
         private void onTopScoresReceive(TopScoresPacket packet)
