@@ -60,10 +60,7 @@ namespace System.Windows
         public bool IsHitTestVisible { get; set; } = true;
         public Transform RenderTransform { get; set; }
         public Point RenderTransformOrigin { get; set; }
-        public Size RenderSize => new Size(Width(this), Height(this));
-
-        private static double Width(UIElement e) => e is FrameworkElement f ? f.ActualWidth : 0;
-        private static double Height(UIElement e) => e is FrameworkElement f ? f.ActualHeight : 0;
+        public Size RenderSize => this is FrameworkElement f ? new Size(f.ActualWidth, f.ActualHeight) : new Size();
 
         public event EventHandler<GestureEventArgs> Tap;
         public event EventHandler<GestureEventArgs> DoubleTap;
@@ -76,21 +73,13 @@ namespace System.Windows
 
         public GeneralTransform TransformToVisual(UIElement visual) => new GeneralTransform();
 
-        // Host hooks: what a finger or the keyboard would raise.
+        // Host hook: a finger on the element; true when a handler marked it handled.
         internal bool RaiseTap(Point p)
         {
             var e = new GestureEventArgs(p) { OriginalSource = this };
             Tap?.Invoke(this, e);
             return e.Handled;
         }
-        internal void RaiseDoubleTap(Point p) => DoubleTap?.Invoke(this, new GestureEventArgs(p));
-        internal void RaiseManipulation(Point origin, Point translation, Point scale)
-        {
-            ManipulationStarted?.Invoke(this, new ManipulationStartedEventArgs { ManipulationOrigin = origin });
-            ManipulationDelta?.Invoke(this, new ManipulationDeltaEventArgs { DeltaManipulation = new Input.ManipulationDelta { Translation = translation, Scale = scale } });
-            ManipulationCompleted?.Invoke(this, new ManipulationCompletedEventArgs());
-        }
-        internal void RaiseKeyDown(Key key) => KeyDown?.Invoke(this, new KeyEventArgs(key));
     }
 
     public class FrameworkElement : UIElement
