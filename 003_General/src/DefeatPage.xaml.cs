@@ -94,6 +94,7 @@ namespace General
             CountryNameTB1.Text = KillerName;
             EnemyFlagImage.Fill = genUtils.GetCountryFlag(c.KilledBy);         
             ReceivedScores = score.ToString();
+            ScoresTB.Text = Lang.Scores + score;
 
             AppSettings.GameRankScores += score;
             

@@ -374,8 +374,8 @@ namespace General
             {
                 try
                 {
-                    State["feed"] = e.Result;
                     UpdateFeedList(e.Result);
+                    State["feed"] = e.Result;
                 }
                 catch (Exception)
                 {

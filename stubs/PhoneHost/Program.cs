@@ -68,6 +68,13 @@ namespace PhoneHost
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy")))
                 System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:8080");
+            // The game server is the stand-in on this machine unless a run says otherwise (never the address in the code).
+            var settings = System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings;
+            if (!settings.Contains("LastServerIP"))
+            {
+                settings["LastServerIP"] = "127.0.0.1";
+                settings.Save();
+            }
             var app = new General.App();
             app.StartServices();
             PhoneApplicationService.Current.RaiseLaunching();
@@ -142,11 +149,19 @@ namespace PhoneHost
                         default: throw new ArgumentException(w[1] + " takes no text");
                     }
                     return true;
+                case "set": // an isolated setting, saved (e.g. set LastServerIP 127.0.0.1)
+                    System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings[w[1]] = w.Length > 2 ? w[2] : "";
+                    System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Save();
+                    return true;
+                case "away": // the Start key, then back to the app, which the phone ended meanwhile: nothing of it runs between
+                    PhoneApplicationService.Current.RaiseDeactivated();
+                    PhoneApplicationService.Current.RaiseActivated(false);
+                    return true;
                 case "answer": // what the next message box answers (OK when none is given)
                     lock (MessageBox.Answers) MessageBox.Answers.Enqueue(Enum.Parse<MessageBoxResult>(w.Length > 1 ? w[1] : "OK", true));
                     return true;
                 default:
-                    Console.WriteLine("commands: tap NAME [X,Y] | select NAME INDEX | type NAME TEXT | answer OK|Cancel | back | show | quit");
+                    Console.WriteLine("commands: tap NAME [X,Y] | select NAME INDEX | type NAME TEXT | answer OK|Cancel | set KEY VALUE | away | back | show | quit");
                     return true;
             }
         }
@@ -223,6 +238,7 @@ namespace PhoneHost
             TextBox t => t.Text,
             PivotItem p => Text(p.Header),
             PanoramaItem p => Text(p.Header),
+            System.ServiceModel.Syndication.SyndicationItem i => i.Title?.Text, // what the forum list's item template shows
             ContentControl c => Text(c.Content),
             UserControl c => Text(c.Content),
             FrameworkElement f => string.Join(" ", f.LogicalChildren.Select(Text).Where(t => t != "")),

@@ -111,7 +111,7 @@ namespace General.OnlineGameClasses
             ReceiveArgs.RemoteEndPoint = new IPEndPoint(IPAddress.Parse(IP), Port);
 
             // Finally, connect
-            connection.ConnectAsync(SendArgs); // This is the same for window phone and windows forms
+            if (!connection.ConnectAsync(SendArgs)) args_Completed(this, SendArgs); // This is the same for window phone and windows forms
 
             // If using a windows phone, the Connected event of the socket doesn't do anything.
             // Instead we'll check if the connection actually worked by checking for an exception
@@ -208,6 +208,7 @@ namespace General.OnlineGameClasses
             }
             else
             {
+                if (e.LastOperation == SocketAsyncOperation.Connect) OnConnected(false);
                 OnNetworkError(e.SocketError);
                 return;
             }
@@ -244,13 +245,13 @@ namespace General.OnlineGameClasses
         {
             receiveBuffer = new byte[size];
             ReceiveArgs.SetBuffer(receiveBuffer, 0, size);
-            connection.ReceiveAsync(ReceiveArgs);
+            if (!connection.ReceiveAsync(ReceiveArgs)) args_Completed(this, ReceiveArgs);
         }
 
         private void ContinueListening(int offset, int size)
         {
             ReceiveArgs.SetBuffer(receiveBuffer, offset, size);
-            connection.ReceiveAsync(ReceiveArgs);
+            if (!connection.ReceiveAsync(ReceiveArgs)) args_Completed(this, ReceiveArgs);
         }
         #endregion
 
@@ -278,7 +279,7 @@ namespace General.OnlineGameClasses
                 SendArgs.SetBuffer(packetBytes, 0, packetBytes.Length);
                 // Then we send the buffer
                 isSending = true;
-                connection.SendAsync(SendArgs);
+                if (!connection.SendAsync(SendArgs)) args_Completed(this, SendArgs);
             }
             else
             {

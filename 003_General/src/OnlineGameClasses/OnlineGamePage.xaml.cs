@@ -97,6 +97,12 @@ namespace General.OnlineGameClasses {
 
 
         }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e) {
+            viewModel.NextTurn -= ViewModelNextTurn;
+            viewModel.PlayerLost -= viewModel_PlayerLost;
+            viewModel.PlayerWin -= viewModel_PlayerWin;
+        }
         ListBoxItem[] NeibListItems;
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e) {
 

@@ -35,6 +35,7 @@ namespace General.OnlineGameClasses
             PlayersOnlineTB.Text = viewModel.PlayersOnline;
             ChatTB.Text = viewModel.Chat;
             GamesLB.ItemsSource = viewModel.SelectedGamesList;
+            TopScoresLB.ItemsSource = viewModel.TopScores;
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)

@@ -201,6 +201,7 @@ namespace General.ViewModels {
                         // The logging call is wrapped so that a failure there cannot stop the
                         // return to the main page.
                         try { Api.LogError("Network Error: " + ex, new System.Exception(ex.ToString())); } catch { }
+                        General.GameClasses.Game.IsOnline = false;
                         App.GotoMainPage();
                     }
                     break;
@@ -223,6 +224,7 @@ namespace General.ViewModels {
             Connected = isSuccessfully;
             if (!isSuccessfully) {
                 dispatcher.BeginInvoke(()=>MessageBox.Show("Can't connect to server. Please try again later."));
+                General.GameClasses.Game.IsOnline = false;
                 App.GotoMainPage();
                 return;
             }

@@ -1,4 +1,4 @@
-// Part of the plain stand-in of the Windows Phone platform: device and user properties, taken from this machine.
+// Part of the plain stand-in of the Windows Phone platform: device and user properties, taken from this machine (PHONE_DEVICE varies the device id).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +11,7 @@ namespace Microsoft.Phone.Info
     {
         private static readonly Dictionary<string, object> values = new Dictionary<string, object>
         {
-            { "DeviceUniqueId", SHA1.HashData(Encoding.UTF8.GetBytes(ReadOr("/etc/machine-id", Environment.MachineName))) },
+            { "DeviceUniqueId", SHA1.HashData(Encoding.UTF8.GetBytes(ReadOr("/etc/machine-id", Environment.MachineName) + Environment.GetEnvironmentVariable("PHONE_DEVICE"))) },
             { "DeviceManufacturer", ReadOr("/sys/class/dmi/id/sys_vendor", "Unknown") },
             { "DeviceName", ReadOr("/sys/class/dmi/id/product_name", Environment.MachineName) }
         };

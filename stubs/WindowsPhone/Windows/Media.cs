@@ -141,8 +141,13 @@ namespace System.Windows.Media.Imaging
             Pixels = new int[pixelWidth * pixelHeight];
         }
 
+        // Nothing is drawn here: an element renders as its plain background colour, if it has one.
         public WriteableBitmap(UIElement element, Transform transform)
-            : this((int)element.RenderSize.Width, (int)element.RenderSize.Height) { }
+            : this((int)element.RenderSize.Width, (int)element.RenderSize.Height)
+        {
+            if (element is System.Windows.Controls.Control { Background: SolidColorBrush b })
+                Array.Fill(Pixels, b.Color.GetHashCode());
+        }
 
         public WriteableBitmap(BitmapSource source) : this(source.PixelWidth, source.PixelHeight)
         {

@@ -60,10 +60,15 @@ namespace Microsoft.Phone.Controls
         public Uri CurrentSource { get; private set; }
         public Uri Source => CurrentSource;
 
-        // As on the phone, a navigation happens after the caller returns (on the dispatcher).
+        private Uri pending;
+
+        // As on the phone, a navigation happens after the caller returns (on the dispatcher); one asked for while
+        // another is on its way is refused (false), so the first of two in a row is the one shown.
         public bool Navigate(Uri source)
         {
-            Dispatcher.BeginInvoke(() => Show(source, null, NavigationMode.New));
+            if (pending != null) return false;
+            pending = source;
+            Dispatcher.BeginInvoke(() => { pending = null; Show(source, null, NavigationMode.New); });
             return true;
         }
 
@@ -136,8 +141,12 @@ namespace Microsoft.Phone.Controls
         public event EventHandler<NavigatingEventArgs> Navigating;
         public event LoadCompletedEventHandler LoadCompleted;
 
+        // Like the real control, each navigation (its own or a link tapped in the page) first raises Navigating, which may cancel it.
         public void Navigate(Uri uri)
         {
+            var e = new NavigatingEventArgs(uri);
+            Navigating?.Invoke(this, e);
+            if (e.Cancel) return;
             Source = uri;
             Console.WriteLine("[WebBrowser] navigate " + uri);
         }
@@ -197,6 +206,8 @@ namespace Microsoft.Phone.Controls.Maps
     // A map that shows nothing: it keeps its view values and raises no view events by itself.
     public sealed class Map : Control
     {
+        // No map tiles here: the map shows plain land (the colour of land on its road view) everywhere.
+        public Map() { Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0xE5, 0xE3, 0xDF)); }
         public double ZoomLevel { get; set; } = 1;
         public Visibility CopyrightVisibility { get; set; }
         public Visibility LogoVisibility { get; set; }
