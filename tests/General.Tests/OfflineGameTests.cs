@@ -168,9 +168,10 @@ namespace General.Tests
             try
             {
                 var list = Line("SavedGamesLB");
+                Game.SetPlayers(0); // as after a new start of the app
                 Do("select SavedGamesLB " + list.Substring(list.IndexOf('[') + 1).Split(" | ").ToList().FindIndex(s => s.Contains("OfflineTest save")), "tap LoadButton");
                 Assert.Contains("== GamePage", Screen);
-                Assert.Equal((2, "Ann"), (Game.CurYear, Game.CurCountry.RulerName));
+                Assert.Equal((2, "Ann", 1), (Game.CurYear, Game.CurCountry.RulerName, Game.humPlayers));
             }
             finally
             {

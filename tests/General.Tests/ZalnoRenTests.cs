@@ -33,7 +33,7 @@ namespace General.Tests
         {
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + endpoint.Port);
             endpoint.Status = 200;
-            PhoneApplicationService.Current.RaiseClosing();
+            TestSetup.AnalyticsService.RaiseClosing();
             Settle();
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 if (store.DirectoryExists(SessionPersistenceManager.BaseDir))
@@ -63,7 +63,7 @@ namespace General.Tests
             Api.SetLocation(55.75, 37.62, 10f);
             string name = SessionManager.Current.ActiveSession.StoreName;
 
-            PhoneApplicationService.Current.RaiseDeactivated();
+            TestSetup.AnalyticsService.RaiseDeactivated();
 
             Session saved = IsolatedStorageUtils.Get<Session>(SessionPersistenceManager.BaseDir, name);
             Assert.Equal("1.0.0.0", saved.AppVersion);
@@ -88,18 +88,18 @@ namespace General.Tests
             Api.SetSessionContinueSeconds(1);
             string first = Active();
 
-            PhoneApplicationService.Current.RaiseDeactivated();
+            TestSetup.AnalyticsService.RaiseDeactivated();
             Assert.Equal(new[] { first }, Saved());
             Start();
             Assert.Equal(first, Active());
 
-            PhoneApplicationService.Current.RaiseDeactivated();
+            TestSetup.AnalyticsService.RaiseDeactivated();
             Thread.Sleep(1100);
             Start();
             string second = Active();
             Assert.NotEqual(first, second);
 
-            PhoneApplicationService.Current.RaiseClosing();
+            TestSetup.AnalyticsService.RaiseClosing();
             Assert.Contains(second, Saved());
             Start();
             Assert.NotEqual(second, Active());
@@ -110,13 +110,13 @@ namespace General.Tests
         {
             Start();
             string first = Active();
-            PhoneApplicationService.Current.RaiseClosing();
+            TestSetup.AnalyticsService.RaiseClosing();
 
             endpoint.Status = 500;
             Start();
             string second = Active();
             Assert.Equal(new[] { first }, Saved());
-            PhoneApplicationService.Current.RaiseClosing();
+            TestSetup.AnalyticsService.RaiseClosing();
 
             endpoint.Status = 200;
             Start();
@@ -142,7 +142,7 @@ namespace General.Tests
                 {
                     Start();
                     names.Add(Active());
-                    PhoneApplicationService.Current.RaiseClosing();
+                    TestSetup.AnalyticsService.RaiseClosing();
                     Thread.Sleep(20);
                 }
                 Assert.Equal(names.Skip(1), Saved());

@@ -104,6 +104,7 @@ namespace General.Utils
             Game.CurTurn = sd.CurTurn;
             Game.CurYear = sd.CurYear;
             Game.SavesCount = sd.SaveCount;
+            Game.SetPlayers(GetCountries(sd).Count(c => c.IsRuledByAI == 0));
             Game.Difficulty = sd.Difficulty;
             Game.world = new World(sd.WorldSize);
             Game.world.InitCountries(sd.CountriesNum);
