@@ -73,7 +73,7 @@ namespace General
 
         private void GamePage_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!MusicManager.MusicNotAllowed)
+            if (!MusicManager.MusicNotAllowed && AppSettings.IsMusicOn)
             {
                 MusicManager.StartPlay();
             }

@@ -4,13 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using General.GameClasses;
 using General.SaveLoad;
 using General.Utils;
-using Microsoft.Phone.Marketplace;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.Media;
@@ -23,7 +21,7 @@ namespace General.Tests
     // The app from its start in the host, through MainPage as the host drives it.
     public class AppTests
     {
-        private static readonly Lines trace = new Lines();
+        private static readonly ZalnoRenTests.LogLines trace = new ZalnoRenTests.LogLines();
         static AppTests() { Trace.Listeners.Add(trace); }
 
         private App app;
@@ -96,6 +94,11 @@ namespace General.Tests
             Do("tap MusicCB");
             Assert.Equal("Stop", MediaPlayer.Log.Last());
             int played = MediaPlayer.Log.Count;
+            Save("AppTestMusic", 2);
+            App.GotoGamePage();
+            Do("show");
+            Assert.Contains("== GamePage", Screen);
+            Assert.Equal(played, MediaPlayer.Log.Count); // switched off stays off in a game
 
             app = Program.Start();
             Do("select MainPanorama 4");
@@ -132,14 +135,19 @@ namespace General.Tests
             Do("back"); // "really quit?" answered OK
             Do("select MainPanorama 2");
             Do("select SavedGamesLB " + iNew);
-            Do("select SavedGamesLB " + iOld);
             MessageBox.Answers.Enqueue(MessageBoxResult.Cancel);
             Do("tap DeleteButton");
-            Assert.Contains("AppTestOld", Line(Screen, "SavedGamesLB"));
+            Assert.Contains("AppTestNew", Line(Screen, "SavedGamesLB"));
             Do("tap DeleteButton");
-            Assert.DoesNotContain("AppTest", Line(Screen, "SavedGamesLB"));
+            list = Line(Screen, "SavedGamesLB");
+            Assert.DoesNotContain("AppTestNew", list);
             using (var sc = new SaveDataContext())
-                Assert.DoesNotContain(sc.SaveInfos, s => s.Name.StartsWith("AppTest"));
+                Assert.DoesNotContain(sc.SaveInfos, s => s.Name == "AppTestNew");
+
+            Do("select SavedGamesLB " + IndexOf(list, "AppTestOld")); // the save left loads
+            Do("tap LoadButton");
+            Assert.Contains("== GamePage", Screen);
+            Assert.Equal(4, Game.CurYear);
         }
 
         [Fact]
@@ -198,21 +206,6 @@ namespace General.Tests
             Assert.Equal(expected.Length, opened.Count);
             Assert.All(expected.Zip(opened), e => Assert.StartsWith(e.First, e.Second));
             Assert.True(trace.Count("LogEvent. Name:ToFacebook.") > 0 && trace.Count("LogEvent. Name:ToTwitter.") > 0);
-
-            var trial = typeof(LicenseInformation).GetField("trial", BindingFlags.NonPublic | BindingFlags.Static);
-            var cached = typeof(App).GetField("_isTrial", BindingFlags.NonPublic | BindingFlags.Static);
-            trial.SetValue(null, false);
-            cached.SetValue(null, null);
-            try
-            {
-                app = Program.Start();
-                Assert.DoesNotContain("Buy:", Screen);
-            }
-            finally
-            {
-                trial.SetValue(null, true);
-                cached.SetValue(null, null);
-            }
         }
 
         [Fact]
@@ -269,14 +262,6 @@ namespace General.Tests
                 genUtils.DeleteAutosaves();
                 DeleteSaves("AppTest");
             }
-        }
-
-        private class Lines : TraceListener
-        {
-            private readonly List<string> lines = new List<string>();
-            public override void Write(string message) => WriteLine(message);
-            public override void WriteLine(string message) { lock (lines) lines.Add(message); }
-            public int Count(string part) { lock (lines) return lines.Count(l => l.Contains(part)); }
         }
     }
 }

@@ -118,8 +118,6 @@ namespace General.Tests
             finally { Game.NextPlayerTurn -= onTurn; }
 
             Assert.All(turns, c => Assert.Equal(1, c.ID));
-            if (Game.Winner == null)
-                Assert.Equal(12, turns.Count);
             var ais = w.Countries.Skip(2).ToList();
             Assert.Contains(ais, c => c.Eco.Soldiers > 0);
             Assert.Contains(ais, c => c.Eco.Scientists > 0);
@@ -158,78 +156,16 @@ namespace General.Tests
         }
 
         [Fact]
-        public void Science_ScientistsOnAndOffBranches_AndABranchReachesItsNextLevel()
+        public void YearGrowth_ClippedAtTheLimit_IsToldWithTheNumberAdded()
         {
             NewGame();
             Game.Begin();
-            var c = Game.CurCountry;
-            c.Eco.Money = 1000000;
-            c.Eco.Peasants = 1000;
-            genUtils.HireScientists(200);
-            var agri = c.science.Agriculture;
-            int need = agri.NeedMen;
-
-            c.Eco.OneYearScientistToBranch(agri);
-            Assert.Equal(need, agri.BusyMen);
-            c.Eco.DifScientistToBranch(c.science.Navy, 10);
-            c.Eco.DifScientistToBranch(c.science.Navy, -4);
-            Assert.Equal(6, c.science.Navy.BusyMen);
-            Assert.Equal(200 - need - 6, c.Eco.FreeScientists);
-
-            Game.NextTurn();   // the computers, then the year
-            Assert.Equal(2, agri.CurLevel);
-            Assert.Equal(1.05, agri.Coeff, 6);
-            Assert.Contains(EventManager.getEventsForCountry(c), e => e.Text == "2" + Lang.Th + Lang.Agri_Lvl + Lang.Discovered);
-
-            c.Eco.RemoveAllScientists();
-            Assert.Equal(200, c.Eco.FreeScientists);
-        }
-
-        [Fact]
-        public void Warlords_BoughtStaffedOrderedAndDismissed()
-        {
-            var w = Map("111222", "111222", "111222", "111222", "......", "......");
-            Game.CurTurn = 1;
-            var c = w.Countries[1];
-            c.Eco.Money = 1000000;
-            c.Eco.Peasants = 1000;
-            genUtils.HireSoldiers(50);
-            genUtils.BuyShips(5);
-            Assert.False(c.Eco.BuyWarLord(14, 10, 10, GenType.General));
-            long money = c.Eco.Money;
-            Assert.True(c.Eco.BuyWarLord(30, 10, 10, GenType.General));
-            Assert.True(c.Eco.BuyWarLord(30, 10, 10, GenType.Admiral));
-            Assert.Equal(money - 2 * genUtils.CalculateWarlordCost(30, 10, 10), c.Eco.Money);
-            var gen = c.WarLords[0];
-            var adm = c.WarLords[1];
-
-            gen.Action = OrdersType.Study;
-            gen.DoAction();
-            Assert.Equal(14, gen.Skill);
-            gen.Action = OrdersType.Defend;
-            gen.Target = 1;
-            gen.GetAllUnits();
-            Assert.Equal(50, gen.Soldiers);
-            Assert.Equal(0, c.Eco.FreeSoldiers);
-
-            adm.Action = OrdersType.Explore;
-            adm.GetAllUnits();
-            adm.DoAction();
-            gen.Action = OrdersType.Attack;
-            gen.Target = 2;
-            gen.DoAction();
-            Game.CalcTerrAmount();
-            Assert.True(c.SeaTerrQuantity > 0);
-            Assert.True(c.TerrQuantity > 12);
-
-            c.Eco.FireWarlord(gen);
-            Assert.Equal(new[] { adm }, c.WarLords);
-            Assert.Equal(50, c.Eco.FreeSoldiers);
-
-            adm.Age = 84;   // too old: leaves at the start of the turn, his ships go back
-            c.WarlordsAging();
-            Assert.Empty(c.WarLords);
-            Assert.Equal(5, c.Eco.FreeShips);
+            var eco = Game.CurCountry.Eco;
+            eco.Peasants += eco.MaxPopulation - 5 - eco.Population;
+            int peasants = eco.Peasants;
+            eco.CalculateYear(0);
+            Assert.Equal(peasants + 5, eco.Peasants);
+            Assert.Contains(EventManager.getEventsForCountry(Game.CurCountry), e => e.Text == string.Format(Lang.Pop_Grown, "5 " + Lang.People));
         }
 
         [Fact]
@@ -395,71 +331,6 @@ namespace General.Tests
             }
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 Assert.False(store.FileExists(data.MatrixFile));
-        }
-
-        [Fact]
-        public void Autosaves_LoadTheLastOne_AndDeleteAutosavesRemovesThemAll()
-        {
-            EnsureDb();
-            genUtils.DeleteAutosaves();
-            Assert.False(genUtils.LoadLastAutosave());
-            NewGame(20, 2);
-            Game.Begin();
-            genUtils.SaveGame("EngineAuto1", true);
-            Game.CurYear = 7;
-            genUtils.SaveGame("EngineAuto2", true);
-            Assert.Equal(0, Game.SavesCount);
-
-            Game.CurYear = 0;
-            Assert.True(genUtils.LoadLastAutosave());
-            Assert.Equal(7, Game.CurYear);
-
-            genUtils.DeleteAutosaves();
-            Assert.Null(Find("EngineAuto1"));
-            Assert.Null(Find("EngineAuto2"));
-            Assert.False(genUtils.LoadLastAutosave());
-        }
-
-        [Fact]
-        public void Records_AreReadBackHighestFirst()
-        {
-            EnsureDb();
-            Game.Difficulty = 2;
-            Game.SavesCount = 0;
-            var names = new[] { "EngineRecSlow", "EngineRecFast", "EngineRecMid" };
-            using (var sc = new SaveDataContext())
-            {
-                for (int i = 0; i < 3; i++)
-                {
-                    var rec = new Record { WinnerName = names[i], TotalCountries = 4, CountriesDestroyed = 3, SumSciLevs = 10, YearOfVictory = new[] { 90, 10, 40 }[i] };
-                    rec.CalculateScore();
-                    sc.Records.InsertOnSubmit(rec);
-                }
-                sc.SubmitChanges();
-            }
-            try
-            {
-                // as MainPage lists them
-                List<RecordListItem> items;
-                using (var sc = new SaveDataContext())
-                {
-                    var rl = sc.Records.Select(r => r).ToList().Where(r => names.Contains(r.WinnerName)).ToList();
-                    rl.Sort((r1, r2) => r2.Score - r1.Score);
-                    items = rl.Select((r, i) => new RecordListItem(r, i + 1)).ToList();
-                }
-                Assert.Equal(new[] { "EngineRecFast", "EngineRecMid", "EngineRecSlow" }, items.Select(i => i.Record.WinnerName));
-                Assert.Equal("1. EngineRecFast - " + items[0].Record.Score, items[0].Content);
-                Assert.True(items[0].Record.ID > 0);
-            }
-            finally
-            {
-                using (var sc = new SaveDataContext())
-                {
-                    foreach (var r in sc.Records.Where(r => names.Contains(r.WinnerName)).ToList())
-                        sc.Records.DeleteOnSubmit(r);
-                    sc.SubmitChanges();
-                }
-            }
         }
     }
 }

@@ -185,7 +185,7 @@ namespace General.Tests
         private static T Private<T>(object o, string property) =>
             (T)o.GetType().GetProperty(property, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
-        private class LogLines : TraceListener
+        internal class LogLines : TraceListener
         {
             private readonly List<string> lines = new List<string>();
             public override void Write(string message) => WriteLine(message);

@@ -1,5 +1,6 @@
 using General.LangRes;
 using System.Windows.Controls;
+using General.UI;
 using Microsoft.Phone.Net.NetworkInformation;
 
 namespace General.GameClasses

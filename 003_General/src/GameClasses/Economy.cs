@@ -240,8 +240,9 @@ namespace General.GameClasses
             // remaining room.
             if (Population < MaxPopulation)
             {
-                Peasants += PeopleInc;
-                EventManager.Add(country, String.Format(Lang.Pop_Grown, PeopleInc + " " + Lang.People), Colors.Blue);
+                int grown = PeopleInc;
+                Peasants += grown;
+                EventManager.Add(country, String.Format(Lang.Pop_Grown, grown + " " + Lang.People), Colors.Blue);
             }
             else EventManager.Add(country, Lang.Pop_Limit, Colors.Red);
 

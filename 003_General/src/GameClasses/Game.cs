@@ -123,7 +123,7 @@ namespace General.GameClasses
         public static int Difficulty { get; set; }
 
         /// <summary>
-        /// Resets the saves counter for the new game
+        /// Resets the saves counter, the started flag and the winner for the new game
         /// </summary>
         public static void NewGame()
         {

@@ -7,24 +7,20 @@ using PacketTypes.Packets.InGame;
 namespace General.GameClasses
 {
     /// <summary>
-    /// One line of the events list: its country (null for all), its text parts, its colour and, for a
+    /// One line of the events list: its country (null for all), its text parts and, for a
     /// fight, the fight's report.
     /// </summary>
     public class GenEvent
     {
         public Country country { get; private set; }
         public string[] Info { get; private set; }
-        public Color Color { get; private set; }
         public FightInfo fightInfo { get; set; }
 
         public GenEvent(Country c, string[] info, Color color)
         {
             country = c;
             Info = info ?? new string[0];
-            Color = color;
         }
-
-        public Brush Brush { get { return new SolidColorBrush(Color); } }
 
         /// <summary>
         /// The parts joined; a part that names a text resource (online events send resource ids) is

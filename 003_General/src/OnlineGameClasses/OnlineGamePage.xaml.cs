@@ -106,7 +106,7 @@ namespace General.OnlineGameClasses {
         ListBoxItem[] NeibListItems;
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e) {
 
-            if (!MusicManager.MusicNotAllowed) {
+            if (!MusicManager.MusicNotAllowed && AppSettings.IsMusicOn) {
                 MusicManager.StartPlay();
             }
             FlagRect.Fill = genUtils.GetCountryFlag(Game.CurTurn);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Device.Location;
 using System.Linq;
 using System.Net.Sockets;
+using System.Windows.Controls.Maps;
 using General.GameClasses;
 using General.LangRes;
 using General.Utils;

@@ -303,6 +303,13 @@ namespace System.Windows.Controls
             SetSelectedSilently(SelectedItems.Count > 0 ? SelectedItems[0] : null);
             RaiseSelectionChanged(had ? new List<object> { item } : new List<object>(), had ? new List<object>() : new List<object> { item });
         }
+
+        // Selections that are no longer among the items are dropped.
+        internal override void OnItemsChanged()
+        {
+            foreach (var i in SelectedItems.Cast<object>().Where(i => !Items.Contains(i)).ToList()) SelectedItems.Remove(i);
+            base.OnItemsChanged();
+        }
     }
 
     public class ListBoxItem : ContentControl
@@ -413,6 +420,7 @@ namespace System.Windows.Controls.Primitives
             get => selectedItem;
             set
             {
+                if (value == null) (this as ListBox)?.SelectedItems.Clear(); // no item: no selection
                 if (Equals(selectedItem, value)) return;
                 var old = selectedItem;
                 selectedItem = Items.Contains(value) ? value : null;
