@@ -10,8 +10,6 @@ namespace Servers
         {
             int httpPort = 8080;
             string feed = null;
-            string env = Environment.GetEnvironmentVariable("SERVERS_HTTP_PORT");
-            if (!string.IsNullOrEmpty(env)) httpPort = int.Parse(env);
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--http") httpPort = int.Parse(args[i + 1]);

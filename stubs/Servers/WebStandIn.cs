@@ -1,4 +1,4 @@
-// A plain stand-in of the web hosts the app calls (analytics reports, forum feed, ads), served as an HTTP proxy on 127.0.0.1.
+// A plain stand-in of the web hosts the app calls (analytics reports, forum feed), served as an HTTP proxy on 127.0.0.1.
 using System;
 using System.IO;
 using System.Net;
@@ -41,7 +41,7 @@ namespace Servers
                 {
                     string[] request = ReadLine(stream).Split(' ');
                     int length = 0;
-                    bool chunked = false, expect = false;
+                    bool expect = false;
                     string line;
                     while ((line = ReadLine(stream)).Length > 0)
                     {
@@ -49,11 +49,10 @@ namespace Servers
                         if (colon < 0) continue;
                         string name = line.Substring(0, colon).Trim().ToLowerInvariant(), value = line.Substring(colon + 1).Trim();
                         if (name == "content-length") length = int.Parse(value);
-                        if (name == "transfer-encoding") chunked = value.ToLowerInvariant().Contains("chunked");
                         if (name == "expect") expect = value.ToLowerInvariant().Contains("100-continue");
                     }
                     if (expect) Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
-                    byte[] body = chunked ? ReadChunked(stream) : ReadExactly(stream, length);
+                    byte[] body = ReadExactly(stream, length);
                     string method = request[0], target = request.Length > 1 ? request[1] : "/";
                     string path = Uri.TryCreate(target, UriKind.Absolute, out var uri) ? uri.AbsolutePath : target.Split('?')[0];
                     Program.Log("http " + method + " " + target + " (" + body.Length + " bytes)");
@@ -75,8 +74,6 @@ namespace Servers
             }
             else if (method == "GET" && path.TrimEnd('/').EndsWith("/index.php/en/forum/rss") && _feedFile != null && File.Exists(_feedFile))
                 Respond(stream, 200, "OK", "application/rss+xml; charset=utf-8", File.ReadAllBytes(_feedFile));
-            else if (path.Contains("/simpleM2M/"))
-                Respond(stream, 204, "No Content", "text/plain", new byte[0]);
             else
                 Respond(stream, 404, "Not Found", "text/plain", Encoding.ASCII.GetBytes("not found"));
         }
@@ -109,19 +106,6 @@ namespace Servers
             var data = new byte[length];
             stream.ReadExactly(data, 0, length);
             return data;
-        }
-
-        private static byte[] ReadChunked(Stream stream)
-        {
-            var all = new MemoryStream();
-            int size;
-            while ((size = Convert.ToInt32(ReadLine(stream).Split(';')[0].Trim(), 16)) > 0)
-            {
-                all.Write(ReadExactly(stream, size), 0, size);
-                ReadLine(stream);
-            }
-            while (ReadLine(stream).Length > 0) { }
-            return all.ToArray();
         }
     }
 }

@@ -309,7 +309,7 @@ namespace System.Data.Linq
         private Meta(Type type)
         {
             this.type = type;
-            Table = type.GetCustomAttribute<TableAttribute>()?.Name ?? type.Name;
+            Table = type.Name;
             foreach (MemberInfo m in type.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (m.MemberType != MemberTypes.Field && m.MemberType != MemberTypes.Property) continue;

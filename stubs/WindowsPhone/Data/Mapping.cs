@@ -8,10 +8,7 @@ namespace System.Data.Linq.Mapping
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class TableAttribute : Attribute
-    {
-        public string Name { get; set; }
-    }
+    public sealed class TableAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class ColumnAttribute : DataAttribute

@@ -12,7 +12,7 @@ namespace Microsoft.Phone.Shell
         public Uri BackBackgroundImage { get; set; }
     }
 
-    // The application's own tile is always pinned; Update keeps the data it was last given.
+    // The application's own tile is always pinned; Update prints the data it is given.
     public sealed class ShellTile
     {
         private static readonly ShellTile primary = new ShellTile();
@@ -21,11 +21,8 @@ namespace Microsoft.Phone.Shell
 
         public static IEnumerable<ShellTile> ActiveTiles => new[] { primary };
 
-        public ShellTileData Data { get; private set; }
-
         public void Update(ShellTileData data)
         {
-            Data = data;
             var std = data as StandardTileData;
             Console.WriteLine("[tile] Update backTitle=" + std?.BackTitle + " backImage=" + std?.BackBackgroundImage);
         }

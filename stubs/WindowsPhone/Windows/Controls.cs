@@ -10,7 +10,7 @@ using System.Windows.Media;
 namespace System.Windows.Controls
 {
     public enum Orientation { Vertical, Horizontal }
-    public enum SelectionMode { Single, Multiple, Extended }
+    public enum SelectionMode { Single, Multiple }
 
     public class Control : FrameworkElement
     {
@@ -57,10 +57,7 @@ namespace System.Windows.Controls
         internal override IEnumerable<object> LogicalChildren => content == null ? Array.Empty<object>() : new object[] { content };
     }
 
-    public class Page : UserControl
-    {
-        public string Title { get; set; }
-    }
+    public class Page : UserControl { }
 
     public class UIElementCollection : Collection<UIElement>
     {
@@ -98,9 +95,7 @@ namespace System.Windows.Controls
         public RowDefinitionCollection RowDefinitions { get; } = new RowDefinitionCollection();
         public ColumnDefinitionCollection ColumnDefinitions { get; } = new ColumnDefinitionCollection();
         public static void SetRow(FrameworkElement element, int value) => element.SetValue(RowProperty, value);
-        public static int GetRow(FrameworkElement element) => element.GetValue(RowProperty) as int? ?? 0;
         public static void SetColumn(FrameworkElement element, int value) => element.SetValue(ColumnProperty, value);
-        public static int GetColumn(FrameworkElement element) => element.GetValue(ColumnProperty) as int? ?? 0;
     }
 
     public class RowDefinition : DependencyObject
@@ -116,18 +111,7 @@ namespace System.Windows.Controls
     public class RowDefinitionCollection : Collection<RowDefinition> { }
     public class ColumnDefinitionCollection : Collection<ColumnDefinition> { }
 
-    public class Canvas : Panel
-    {
-        internal static readonly DependencyProperty LeftProperty = DependencyProperty.Attached("Left");
-        internal static readonly DependencyProperty TopProperty = DependencyProperty.Attached("Top");
-        internal static readonly DependencyProperty ZIndexProperty = DependencyProperty.Attached("ZIndex");
-        public static void SetLeft(UIElement element, double length) => element.SetValue(LeftProperty, length);
-        public static double GetLeft(UIElement element) => element.GetValue(LeftProperty) as double? ?? 0;
-        public static void SetTop(UIElement element, double length) => element.SetValue(TopProperty, length);
-        public static double GetTop(UIElement element) => element.GetValue(TopProperty) as double? ?? 0;
-        public static void SetZIndex(UIElement element, int value) => element.SetValue(ZIndexProperty, value);
-        public static int GetZIndex(UIElement element) => element.GetValue(ZIndexProperty) as int? ?? 0;
-    }
+    public class Canvas : Panel { }
 
     public class StackPanel : Panel
     {
@@ -142,9 +126,6 @@ namespace System.Windows.Controls
             get => child;
             set { ContentControl.Disown(child); child = value; ContentControl.Adopt(this, value); }
         }
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
         internal override IEnumerable<object> LogicalChildren => child == null ? Array.Empty<object>() : new object[] { child };
     }
 
@@ -159,16 +140,13 @@ namespace System.Windows.Controls
         }
         public Brush Foreground { get; set; }
         public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
         public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
     }
 
     public class TextBox : Control
     {
         private string text = "";
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Named("Text");
         public bool IsReadOnly { get; set; }
-        public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
         public string Text
         {
             get => text;
@@ -177,32 +155,23 @@ namespace System.Windows.Controls
                 if (text == (value ?? "")) return;
                 text = value ?? "";
                 NotifyChanged(nameof(Text));
-                TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
-        public event TextChangedEventHandler TextChanged;
     }
-
-    public class TextChangedEventArgs : RoutedEventArgs { }
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
 
     public class Image : FrameworkElement
     {
         public ImageSource Source { get; set; }
-        public Stretch Stretch { get; set; } = Stretch.Uniform;
     }
 
     public class ScrollViewer : ContentControl
     {
-        public double VerticalOffset { get; private set; }
         public double ExtentHeight => Content is FrameworkElement f ? f.ActualHeight : 0;
         public double ViewportHeight => ActualHeight;
-        public void ScrollToVerticalOffset(double offset) => VerticalOffset = Math.Max(0, Math.Min(offset, ExtentHeight - ViewportHeight));
+        public void ScrollToVerticalOffset(double offset) { }
     }
 
     public class Button : ButtonBase { }
-
-    public class CheckBox : ToggleButton { }
 
     public class RadioButton : ToggleButton
     {
@@ -312,10 +281,7 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ListBoxItem : ContentControl
-    {
-        public bool IsSelected { get; set; }
-    }
+    public class ListBoxItem : ContentControl { }
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
@@ -399,10 +365,9 @@ namespace System.Windows.Controls.Primitives
             {
                 var v = Math.Max(minimum, Math.Min(maximum, value));
                 if (v == this.value) return;
-                var old = this.value;
                 this.value = v;
                 NotifyChanged(nameof(Value));
-                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>(old, v));
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>());
             }
         }
         public double SmallChange { get; set; } = 0.1;
@@ -467,11 +432,10 @@ namespace System.Windows.Controls.Primitives
                 if (isOpen == value) return;
                 isOpen = value;
                 if (child is FrameworkElement f) Xaml.XamlLoader.SetLoaded(f, value);
-                (value ? Opened : Closed)?.Invoke(this, EventArgs.Empty);
+                if (!value) Closed?.Invoke(this, EventArgs.Empty);
             }
         }
 
-        public event EventHandler Opened;
         public event EventHandler Closed;
 
         internal override IEnumerable<object> LogicalChildren => child == null ? Array.Empty<object>() : new object[] { child };

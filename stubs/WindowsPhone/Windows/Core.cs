@@ -106,7 +106,6 @@ namespace System.Windows
         // Bindings of XAML that take their source from the inherited DataContext.
         internal List<(DependencyProperty, Binding)> ContextBindings;
         public Style Style { get; set; }
-        public object Tag { get; set; }
         public ResourceDictionary Resources => resources ??= new ResourceDictionary();
 
         public event RoutedEventHandler Loaded;
@@ -119,20 +118,14 @@ namespace System.Windows
 
         internal void RaiseLoaded() => Loaded?.Invoke(this, new RoutedEventArgs());
         internal void RaiseUnloaded() => Unloaded?.Invoke(this, new RoutedEventArgs());
-        internal void RaiseSizeChanged() => SizeChanged?.Invoke(this, new SizeChangedEventArgs());
 
         // Elements this one holds directly (children, content, items); used to walk the tree.
         internal virtual IEnumerable<object> LogicalChildren => Array.Empty<object>();
     }
 
-    public class Style
-    {
-        public Type TargetType { get; set; }
-    }
+    public class Style { }
 
-    public class FrameworkTemplate : DependencyObject { }
-
-    public class DataTemplate : FrameworkTemplate { }
+    public class DataTemplate : DependencyObject { }
 
     public class ResourceDictionary : Dictionary<object, object>
     {
@@ -219,7 +212,7 @@ namespace System.Windows
     }
 
     public enum MessageBoxButton { OK = 0, OKCancel = 1 }
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { OK = 1, Cancel = 2 }
     public enum Visibility { Visible = 0, Collapsed = 1 }
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
@@ -285,46 +278,19 @@ namespace System.Windows
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
-    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
-    {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue) { OldValue = oldValue; NewValue = newValue; }
-        public T OldValue { get; }
-        public T NewValue { get; }
-    }
+    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs { }
 
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
 
-    public class SizeChangedEventArgs : RoutedEventArgs
-    {
-        public Size NewSize { get; internal set; }
-        public Size PreviousSize { get; internal set; }
-    }
+    public class SizeChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
 
-    // The dark theme's resources that the XAML and the code read from Application.Resources.
+    // The dark theme's resources that the code reads from Application.Resources (the XAML's {StaticResource} values are skipped).
     internal static class Theme
     {
-        internal static ResourceDictionary Create()
-        {
-            var r = new ResourceDictionary();
-            void Brush(string key, byte a, byte rr, byte g, byte b) => r[key] = new SolidColorBrush(Color.FromArgb(a, rr, g, b));
-            Brush("PhoneForegroundBrush", 255, 255, 255, 255);
-            Brush("PhoneBackgroundBrush", 255, 0, 0, 0);
-            Brush("PhoneAccentBrush", 255, 27, 161, 226);
-            Brush("PhoneChromeBrush", 255, 31, 31, 31);
-            Brush("PhoneDisabledBrush", 102, 255, 255, 255);
-            Brush("PhoneInactiveBrush", 51, 255, 255, 255);
-            Brush("PhoneSubtleBrush", 153, 255, 255, 255);
-            r["PhoneFontFamilyNormal"] = new FontFamily("Segoe WP");
-            r["PhoneFontSizeSmall"] = 18.667;
-            r["PhoneFontSizeNormal"] = 20.0;
-            r["PhoneFontSizeMedium"] = 22.667;
-            r["PhoneFontSizeLarge"] = 32.0;
-            foreach (var s in new[] { "PhoneTextNormalStyle", "PhoneTextLargeStyle", "PhoneTextSubtleStyle", "PhoneTextTitle1Style" })
-                r[s] = new Style { TargetType = typeof(Controls.TextBlock) };
-            return r;
-        }
+        internal static ResourceDictionary Create() =>
+            new ResourceDictionary { ["PhoneForegroundBrush"] = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255)) };
     }
 }
 

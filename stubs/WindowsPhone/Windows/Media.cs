@@ -18,21 +18,16 @@ namespace System.Windows.Media
         public bool Equals(Color other) => A == other.A && R == other.R && G == other.G && B == other.B;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => (A << 24) | (R << 16) | (G << 8) | B;
-        public static bool operator ==(Color a, Color b) => a.Equals(b);
-        public static bool operator !=(Color a, Color b) => !a.Equals(b);
         public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }
 
     public sealed class Colors
     {
-        public static Color Black => Color.FromArgb(255, 0, 0, 0);
         public static Color White => Color.FromArgb(255, 255, 255, 255);
         public static Color Red => Color.FromArgb(255, 255, 0, 0);
         public static Color Green => Color.FromArgb(255, 0, 128, 0);
         public static Color Blue => Color.FromArgb(255, 0, 0, 255);
         public static Color Yellow => Color.FromArgb(255, 255, 255, 0);
-        public static Color Gray => Color.FromArgb(255, 128, 128, 128);
-        public static Color Orange => Color.FromArgb(255, 255, 165, 0);
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
     }
 
@@ -42,12 +37,7 @@ namespace System.Windows.Media
         public string Source { get; }
     }
 
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
-
-    public abstract class Brush : DependencyObject
-    {
-        public double Opacity { get; set; } = 1;
-    }
+    public abstract class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
     {
@@ -56,12 +46,7 @@ namespace System.Windows.Media
         public Color Color { get; set; }
     }
 
-    public abstract class TileBrush : Brush
-    {
-        public Stretch Stretch { get; set; } = Stretch.Fill;
-    }
-
-    public sealed class ImageBrush : TileBrush
+    public sealed class ImageBrush : Brush
     {
         public ImageSource ImageSource { get; set; }
     }
@@ -72,7 +57,6 @@ namespace System.Windows.Media
     {
         // Headless: no element is moved, so every transform is the identity.
         public Rect TransformBounds(Rect rect) => rect;
-        public Point Transform(Point point) => point;
     }
 
     public abstract class Transform : GeneralTransform { }
@@ -85,21 +69,12 @@ namespace System.Windows.Media
         public double ScaleY { get; set; } = 1;
         public double TranslateX { get; set; }
         public double TranslateY { get; set; }
-        public double Rotation { get; set; }
     }
 
     public sealed class ScaleTransform : Transform
     {
         public double ScaleX { get; set; } = 1;
         public double ScaleY { get; set; } = 1;
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
-    public sealed class TranslateTransform : Transform
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
     }
 
     public static class VisualTreeHelper
@@ -115,31 +90,17 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    public abstract class BitmapSource : ImageSource
-    {
-        public int PixelWidth { get; protected set; }
-        public int PixelHeight { get; protected set; }
-    }
-
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
-
-    public sealed class BitmapImage : BitmapSource
+    public sealed class BitmapImage : ImageSource
     {
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
-        public BitmapCreateOptions CreateOptions { get; set; }
     }
 
     // The pixels (premultiplied ARGB ints, as on the phone) are real; rendering an element draws nothing into them.
-    public sealed class WriteableBitmap : BitmapSource
+    public sealed class WriteableBitmap : ImageSource
     {
-        public WriteableBitmap(int pixelWidth, int pixelHeight)
-        {
-            PixelWidth = pixelWidth;
-            PixelHeight = pixelHeight;
-            Pixels = new int[pixelWidth * pixelHeight];
-        }
+        public WriteableBitmap(int pixelWidth, int pixelHeight) { Pixels = new int[pixelWidth * pixelHeight]; }
 
         // Nothing is drawn here: an element renders as its plain background colour, if it has one.
         public WriteableBitmap(UIElement element, Transform transform)
@@ -149,14 +110,7 @@ namespace System.Windows.Media.Imaging
                 Array.Fill(Pixels, b.Color.GetHashCode());
         }
 
-        public WriteableBitmap(BitmapSource source) : this(source.PixelWidth, source.PixelHeight)
-        {
-            if (source is WriteableBitmap w) Array.Copy(w.Pixels, Pixels, Pixels.Length);
-        }
-
         public int[] Pixels { get; }
-
-        public void Render(UIElement element, Transform transform) { }
 
         public void Invalidate() { }
     }
@@ -167,9 +121,6 @@ namespace System.Windows.Media.Animation
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
-        public bool AutoReverse { get; set; }
-        public event EventHandler Completed;
-        internal void RaiseCompleted() => Completed?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class TimelineCollection : Collection<Timeline> { }
@@ -177,24 +128,20 @@ namespace System.Windows.Media.Animation
     public sealed class Storyboard : Timeline
     {
         internal static readonly DependencyProperty TargetNameProperty = DependencyProperty.Attached("TargetName");
-        internal static readonly DependencyProperty TargetPropertyProperty = DependencyProperty.Attached("TargetProperty");
 
         public TimelineCollection Children { get; } = new TimelineCollection();
-        public bool IsPlaying { get; private set; }
 
         public static void SetTargetName(Timeline element, string name) => element.SetValue(TargetNameProperty, name);
-        public static string GetTargetName(Timeline element) => element.GetValue(TargetNameProperty) as string;
 
-        // Nothing animates: a storyboard only records that it runs.
-        public void Begin() => IsPlaying = true;
-        public void Stop() => IsPlaying = false;
+        // Nothing animates.
+        public void Begin() { }
+        public void Stop() { }
     }
 
     public sealed class DoubleAnimation : Timeline
     {
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
     }
 }
 
@@ -205,16 +152,7 @@ namespace System.Windows.Shapes
     public abstract class Shape : FrameworkElement
     {
         public Brush Fill { get; set; }
-        public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; } = 1;
-        public Stretch Stretch { get; set; }
     }
 
-    public sealed class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
-    public sealed class Ellipse : Shape { }
+    public sealed class Rectangle : Shape { }
 }

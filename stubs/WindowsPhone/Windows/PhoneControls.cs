@@ -11,12 +11,9 @@ using System.Windows.Navigation;
 namespace Microsoft.Phone.Controls
 {
     [Flags]
-    public enum PageOrientation
-    {
-        None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34
-    }
+    public enum PageOrientation { Portrait = 1, PortraitUp = 5, LandscapeLeft = 18 }
 
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
+    public enum SupportedPageOrientation { Portrait = 1 }
 
     public class PhoneApplicationPage : Page
     {
@@ -29,7 +26,6 @@ namespace Microsoft.Phone.Controls
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-        protected virtual void OnBackKeyPress(CancelEventArgs e) { }
 
         internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
         internal void NavigatedFrom(NavigationEventArgs e) => OnNavigatedFrom(e);
@@ -38,7 +34,6 @@ namespace Microsoft.Phone.Controls
         {
             var e = new CancelEventArgs();
             BackKeyPress?.Invoke(this, e);
-            OnBackKeyPress(e);
             return e.Cancel;
         }
     }
@@ -58,7 +53,6 @@ namespace Microsoft.Phone.Controls
         public IEnumerable<JournalEntry> BackStack => ((IEnumerable<JournalEntry>)backStack).Reverse().ToList();
         public bool CanGoBack => backStack.Count > 0;
         public Uri CurrentSource { get; private set; }
-        public Uri Source => CurrentSource;
 
         private Uri pending;
 
@@ -203,10 +197,10 @@ namespace System.Windows.Controls
 
 namespace Microsoft.Phone.Controls.Maps
 {
-    // A map that shows nothing: it keeps its view values and raises no view events by itself.
+    // A map that shows nothing: it keeps its view values and raises no view events by itself. Its one fixed answer:
+    // every pixel is the same land colour (that of land on its road view); a map renderer is not rebuilt.
     public sealed class Map : Control
     {
-        // No map tiles here: the map shows plain land (the colour of land on its road view) everywhere.
         public Map() { Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0xE5, 0xE3, 0xDF)); }
         public double ZoomLevel { get; set; } = 1;
         public Visibility CopyrightVisibility { get; set; }
@@ -224,7 +218,6 @@ namespace Microsoft.Phone.Shell
     {
         public static bool IsVisible { get; set; } = true;
         public static void SetIsVisible(DependencyObject element, bool isVisible) => IsVisible = isVisible;
-        public static bool GetIsVisible(DependencyObject element) => IsVisible;
     }
 }
 
@@ -234,7 +227,6 @@ namespace Telerik.Windows.Controls
     {
         private bool isChecked;
         public object Header { get; set; }
-        public object Content { get; set; }
 
         public bool IsChecked
         {

@@ -13,11 +13,8 @@ namespace System.Windows.Threading
         private readonly Queue<DispatcherOperation> queue = new Queue<DispatcherOperation>();
         private readonly List<DispatcherTimer> timers = new List<DispatcherTimer>();
         internal readonly Stopwatch Clock = Stopwatch.StartNew();
-        private Thread thread;
 
         private Dispatcher() { }
-
-        public bool CheckAccess() => thread == null || thread == Thread.CurrentThread;
 
         public DispatcherOperation BeginInvoke(Action a) => BeginInvoke((Delegate)a);
 
@@ -49,7 +46,6 @@ namespace System.Windows.Threading
         // Host hook: runs what is queued now and the timers that are due; returns how many queued items ran.
         internal int DoEvents()
         {
-            thread ??= Thread.CurrentThread;
             int ran = 0;
             while (true)
             {
@@ -140,21 +136,15 @@ namespace System.Windows.Threading
         internal TimeSpan Due;
 
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get; private set; }
         public event EventHandler Tick;
 
         public void Start()
         {
             Due = Dispatcher.UI.Clock.Elapsed + Interval;
-            IsEnabled = true;
             Dispatcher.UI.AddTimer(this);
         }
 
-        public void Stop()
-        {
-            IsEnabled = false;
-            Dispatcher.UI.RemoveTimer(this);
-        }
+        public void Stop() => Dispatcher.UI.RemoveTimer(this);
 
         internal void RaiseTick() => Tick?.Invoke(this, EventArgs.Empty);
     }
