@@ -100,7 +100,7 @@ namespace PacketTypes
                           new XAttribute("players",JoinedPlayersNum),
                           new XAttribute("countries",CountriesNum),
                           new XAttribute("type",Type),
-                          new XAttribute("pass",Password),
+                          Password != null ? new XAttribute("pass",Password) : null,
                           new XAttribute("time",TimeLimit),
                           new XAttribute("turn",CurrentTurn),
                           new XAttribute("state",userState),

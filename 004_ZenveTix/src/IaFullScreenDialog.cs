@@ -65,6 +65,7 @@ namespace ZenveTix
             if (SystemTray.IsVisible)
             {
                 size.Height = size.Height - 30;
+                webBrowser.Height = size.Height;
                 s.Margin = new Thickness(0, 30, 0, 0);
             }
             else
@@ -90,9 +91,9 @@ namespace ZenveTix
                 {
                     sessionId = webBrowser.InvokeScript("eval", "GetIaSession();") as string;
                     cid = webBrowser.InvokeScript("eval", "GetIaCid();") as string;
-                    if (cid.Length > 0)
+                    if (cid != null && cid.Length > 0)
                     {
-                        IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                        using IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(cid);
                         using (IsolatedStorageFileStream stream = isoFile.CreateFile("cid.txt"))
                         {

@@ -67,6 +67,8 @@ namespace ZenveTix
                 return false;
             }
 
+            if (iaAd != null)
+                PhoneApplicationService.Current.Closing -= iaAd.Current_Closing;
             iaAd = new TorranorAd(appId, adType, rootGrid, reloadTime);
             
             if (iaAd == null)
@@ -266,7 +268,7 @@ namespace ZenveTix
             if (optionalParams.ContainsKey(IaOptionalParams.Key_External_Id) &&
                 (optionalParams.TryGetValue(IaOptionalParams.Key_External_Id, out keyVal) && keyVal.Length > 0))
             {
-                iaBaseRequest += @"&eid=" + keyVal;
+                iaBaseRequest += @"&eid=" + Uri.EscapeDataString(keyVal);
             }
             if (optionalParams.ContainsKey(IaOptionalParams.Key_Gender) &&
                 (optionalParams.TryGetValue(IaOptionalParams.Key_Gender, out keyVal) && keyVal.Length > 0))
@@ -281,22 +283,22 @@ namespace ZenveTix
             if (optionalParams.ContainsKey(IaOptionalParams.Key_Gps_Coordinates) &&
                 (optionalParams.TryGetValue(IaOptionalParams.Key_Gps_Coordinates, out keyVal) && keyVal.Length > 0))
             {
-                iaBaseRequest += @"&lg=" + keyVal;
+                iaBaseRequest += @"&lg=" + Uri.EscapeDataString(keyVal);
             }
             if (optionalParams.ContainsKey(IaOptionalParams.Key_Keywords) &&
                 (optionalParams.TryGetValue(IaOptionalParams.Key_Keywords, out keyVal) && keyVal.Length > 0))
             {
-                iaBaseRequest += @"&k=" + keyVal;
+                iaBaseRequest += @"&k=" + Uri.EscapeDataString(keyVal);
             }
             if (optionalParams.ContainsKey(IaOptionalParams.Key_Location) &&
                 (optionalParams.TryGetValue(IaOptionalParams.Key_Location, out keyVal) && keyVal.Length > 0))
             {
-                iaBaseRequest += @"&l=" + keyVal;
+                iaBaseRequest += @"&l=" + Uri.EscapeDataString(keyVal);
             }
             if (optionalParams.ContainsKey(IaOptionalParams.Key_Msisdn) &&
                 (optionalParams.TryGetValue(IaOptionalParams.Key_Msisdn, out keyVal) && keyVal.Length > 0))
             {
-                iaBaseRequest += @"&mn=" + keyVal;
+                iaBaseRequest += @"&mn=" + Uri.EscapeDataString(keyVal);
             }
             }
 
@@ -308,7 +310,7 @@ namespace ZenveTix
             string reqStr = this.iaBaseRequest;
             
             // cid
-            IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
             if (isoFile.FileExists("cid.txt"))
             {
                 using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream("cid.txt", FileMode.Open, isoFile))
@@ -391,9 +393,9 @@ namespace ZenveTix
 
                     sessionId = iaWebBrowser.InvokeScript("eval", "GetIaSession();") as string;
                     cid = iaWebBrowser.InvokeScript("eval", "GetIaCid();") as string;
-                    if (cid.Length > 0)
+                    if (cid != null && cid.Length > 0)
                     {
-                        IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                        using IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(cid);
                         using (IsolatedStorageFileStream stream = isoFile.CreateFile("cid.txt"))
                         {
@@ -403,7 +405,8 @@ namespace ZenveTix
                 }
                 catch (Exception)
                 {
-                    ReloadAd();
+                    // The timer asks for another ad after its interval, not at once.
+                    timer.Start();
                 }
             }
         }

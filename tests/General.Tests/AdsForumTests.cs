@@ -50,6 +50,10 @@ namespace General.Tests
                 var first = browser.Source.ToString();
                 Assert.StartsWith("http://wv.adserver.example/simpleM2M/clientRequestWVBannerOnly?aid=YOUR_TORRANOR_APP_ID", first);
                 Assert.Contains("&cid=cid42", first);
+                // A loaded page whose script gives no ids is shown, not asked for again at once.
+                var loaded = (System.Windows.Navigation.LoadCompletedEventHandler)typeof(WebBrowser).GetField("LoadCompleted", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browser);
+                loaded(browser, new System.Windows.Navigation.NavigationEventArgs(null, browser.Source));
+                Assert.Equal(first, browser.Source.ToString());
 
                 var timer = (DispatcherTimer)typeof(TorranorAd).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance)
                     .GetValue(typeof(TorranorAd).GetField("iaAd", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));

@@ -48,7 +48,11 @@ namespace General.Tests
             Assert.Equal(2, games.CreatedGames.Count);
             AssertInfo(games.CreatedGames[1]);
 
-            AssertInfo(Receive<NewGameCreatedPacket>(new NewGameCreatedPacket { Info = Info() }).Info);
+            var open = Info();
+            open.Password = null;
+            var created = Receive<NewGameCreatedPacket>(new NewGameCreatedPacket { Info = open }).Info;
+            AssertInfo(created);
+            Assert.Null(created.Password);
 
             var joined = Receive<JoinedPacket>(new JoinedPacket { Info = Info(), Map = Map });
             AssertInfo(joined.Info);
@@ -151,6 +155,7 @@ namespace General.Tests
 
             Assert.Equal("7", Resend<JoinGamePacket>(new JoinGamePacket { JoinGameID = "7" }).JoinGameID);
             Assert.True(StartGamePacket.RecognizeSignature(System.Text.Encoding.UTF8.GetString(new StartGamePacket().Build())));
+            Assert.Null(new StartGamePacket().IsClientPacket); // the server sends it too
             Assert.True(PassPacket.RecognizeSignature(System.Text.Encoding.UTF8.GetString(new PassPacket().Build())));
             Assert.True(IdlePacket.RecognizeSignature(System.Text.Encoding.UTF8.GetString(new IdlePacket().Build())));
             Assert.True(StatusPacket.RecognizeSignature(System.Text.Encoding.UTF8.GetString(new StatusPacket().Build())));

@@ -82,6 +82,30 @@ namespace General.Tests
         }
 
         [Fact]
+        public void OutsideUtc_TheSessionTellsItsZone_AndTimesAreSentAsUtcMilliseconds()
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Start();
+                Assert.Equal("GMT+9", SessionManager.Current.ActiveSession.TimeZone);
+                var stream = new MemoryStream();
+                new CustomBinaryWriter(stream).WriteTalvivikTimeStamp(new DateTime(1970, 1, 1, 9, 0, 1));
+                stream.Position = 0;
+                Assert.Equal(1000, new CustomBinaryReader(stream).ReadInt64());
+                stream.Position = 0;
+                Assert.Equal(new DateTime(1970, 1, 1, 9, 0, 1), new CustomBinaryReader(stream).ReadTalvivikTimeStamp());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void Deactivated_PausesAndSaves_StartRevivesWithinContinueSeconds_ThenNewSession_ClosingEnds()
         {
             Start();

@@ -102,9 +102,9 @@ namespace ZalnoRen.Common
             // Convert timestamp for the server.
             long time = ReadInt64();
 
-            DateTime epoch = new DateTime(1970, 1, 1);
-            // Reverses WriteTalvivikTimeStamp: the stored milliseconds are added to the epoch
-            // converted to UTC, and the result is returned in local time.
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            // Reverses WriteTalvivikTimeStamp: the stored milliseconds are added to the UTC
+            // epoch, and the result is returned in local time.
             DateTime date = epoch.ToUniversalTime().Add(TimeSpan.FromMilliseconds(time)).ToLocalTime();
 
             Debugger.Log(Debugger.LogLevel.Trace, date + "(" + date.GetType() + ")");

@@ -90,9 +90,9 @@ namespace ZalnoRen.Common
         {
             // Convert timestamp for the server.
             DateTime universalTime = time.ToUniversalTime();
-            // Milliseconds between the UTC time and the epoch, which also goes through
-            // ToUniversalTime; ReadTalvivikTimeStamp adds them back to the same converted epoch.
-            long unixTime = (long)universalTime.Subtract(new DateTime(1970, 1, 1).ToUniversalTime()).TotalMilliseconds;
+            // Milliseconds between the UTC time and the UTC epoch; ReadTalvivikTimeStamp adds them
+            // back to the same epoch.
+            long unixTime = (long)universalTime.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
             Write(unixTime);
         }
 

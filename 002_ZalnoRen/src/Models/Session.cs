@@ -25,7 +25,7 @@ namespace ZalnoRen.Models
         public DateTime EndTime { get; set; }
         public string StoreName
         {
-            get { return FilePrefix + ((int)(StartTime.Ticks / 10000)); }
+            get { return FilePrefix + (StartTime.Ticks / 10000); }
         }
         public long SessionLength
         {
@@ -166,7 +166,7 @@ namespace ZalnoRen.Models
             var offsetParts = TimeZoneInfo.Local.DisplayName.Split(' ')[0];
             var offset = offsetParts.Split(':')[0];
             int offsetInt;
-            int.TryParse(offset.Substring(3), out offsetInt);
+            int.TryParse(offset.Substring(4), out offsetInt);
             if (TimeZoneInfo.Local.IsDaylightSavingTime(DateTime.Now))
                 offsetInt++;
             offset = "GMT" + (offsetInt < 0 ? "-" : "+") + Math.Abs(offsetInt);

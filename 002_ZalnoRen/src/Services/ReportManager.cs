@@ -133,7 +133,7 @@ namespace ZalnoRen.Services
             PropertyUtils.TryGetDeviceProperty("DeviceManufacturer", out deviceManufacturerProperty);
             Property deviceNameProperty;
             PropertyUtils.TryGetDeviceProperty("DeviceName", out deviceNameProperty);
-            var modelProperty = PropertyUtils.ToProperty("device.model", deviceManufacturerProperty.Value + "." + deviceNameProperty.Value);
+            var modelProperty = PropertyUtils.ToProperty("device.model", (deviceManufacturerProperty != null ? deviceManufacturerProperty.Value : "") + "." + (deviceNameProperty != null ? deviceNameProperty.Value : ""));
             properties.Add(osProperty);
             properties.Add(modelProperty);
             return properties;

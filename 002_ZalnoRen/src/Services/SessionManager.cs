@@ -156,10 +156,10 @@ namespace ZalnoRen.Services
 
                 if (action == Action.New)
                 {
-                    // The network type is looked up on a separate thread and assigned to whichever
-                    // session is active when that thread runs.
+                    // The network type is looked up on a separate thread and assigned to the new
+                    // session, even if another one is active when that thread runs.
                     Thread t = new Thread(SetNetworkStatus);
-                    t.Start();
+                    t.Start(_session);
 
                     PersistedSettings.CurrentSessionStoreName = _session.StoreName;
                     // Each new session resets the grace period to its default of 10 seconds.
@@ -182,9 +182,9 @@ namespace ZalnoRen.Services
             }
         }
 
-        private void SetNetworkStatus()
+        private void SetNetworkStatus(object session)
         {
-            _instance.ActiveSession.NetworkStatus = NetworkInformationUtils.GetNetworkStatus();
+            ((Session)session).NetworkStatus = NetworkInformationUtils.GetNetworkStatus();
         }
 
         #endregion

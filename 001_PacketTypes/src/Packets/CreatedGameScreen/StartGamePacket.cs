@@ -16,7 +16,7 @@ namespace PacketTypes.Packets.CreatedGameScreen
         /// <summary>
         /// Пакет со стороны сервера говорит, что игра стартовала, пакет клиента - если запрос на начало игры
         /// </summary>
-        public override Boolean? IsClientPacket { get { return true; } }
+        public override Boolean? IsClientPacket { get { return null; } }
 
         public override byte[] Build()
         {

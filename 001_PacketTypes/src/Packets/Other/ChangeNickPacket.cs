@@ -19,7 +19,7 @@ namespace PacketTypes.Packets.Other
         public override void Parse()
         {
             base.Parse();
-            NewNick = StringData.Split('=')[1];
+            NewNick = StringData.Split(new[] { '=' }, 2)[1];
         }
 
         public override Byte[] Build()
