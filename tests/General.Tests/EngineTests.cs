@@ -206,6 +206,58 @@ namespace General.Tests
         }
 
         [Fact]
+        public void FightCalculate_BeatingTwoDefenders_DestroysTheCountryOnce()
+        {
+            var w = Map("111222", "111222", "111222", "111222", "111222", "111222");
+            while (Fight.corpse != null) { }
+            var c1 = w.Countries[1];
+            var c2 = w.Countries[2];
+            c2.IsRuledByAI = false;
+            Leader(c2, GenType.General, 20, OrdersType.Defend, 2);
+            Leader(c2, GenType.General, 20, OrdersType.Defend, 2);
+            var killed = new List<Country>();
+            KillEventHandler onKill = (k, d) => killed.Add(d);
+            Fight.Kill += onKill;
+            try { Fight.Calculate(Leader(c1, GenType.General, 300, OrdersType.Attack, 2), c2); }
+            finally { Fight.Kill -= onKill; }
+
+            Assert.True(c2.IsDead);
+            Assert.Equal(1, c1.CountriesKilled);
+            Assert.Equal(new[] { c2 }, killed);
+            Assert.Same(c2, Fight.corpse);
+            Assert.Null(Fight.corpse);
+        }
+
+        [Fact]
+        public void FightCalculate_OnAReceivedMap_TakesLandAlongTheFirstRow()
+        {
+            // As the online game builds it: x-major cells, 1 and 2 meet on row 0 only, row 1 is free sea.
+            Game.IsOnline = false;
+            var w = new World(2, new byte[] { 1, 0, 2, 0 }, 2);
+            w.InitCountries(2);
+            w.CalcBorders();
+            Game.CalcTerrAmount();
+            genUtils.UpdateAllNeibs();
+
+            Fight.Calculate(Leader(w.Countries[1], GenType.General, 10, OrdersType.Attack, 2), w.Countries[2]);
+            Assert.Equal(1, w.matrix[1, 0].CurOwner);
+            Assert.True(w.Countries[2].IsDead);
+        }
+
+        [Fact]
+        public void ScienceBranch_WithThreeCountries_CostsTheUnroundedShare()
+        {
+            // (20 / 3)^0.625 * 40 * 40 / 100 = 52 men to the next level; 50 are not enough.
+            Game.IsOnline = false;
+            var w = new World(40);
+            w.InitCountries(3);
+            var branch = w.Countries[1].science.Monetary;
+            branch.BusyMen = 50;
+            branch.Develop();
+            Assert.Equal(1, branch.CurLevel);
+        }
+
+        [Fact]
         public void Victory_WhenOneCountryIsLeft_RaisesGameOverAndScores()
         {
             var w = Map("111222", "111222", "111222", "111222", "111222", "111222");

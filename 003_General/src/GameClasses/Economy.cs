@@ -32,8 +32,8 @@ namespace General.GameClasses
         #region members
 
         /// <summary>
-        /// Treasury. CalculateYear adds the yearly balance straight to this field, bypassing the
-        /// Money setter.
+        /// Treasury. CalculateYear adds the yearly balance through the Money setter, so bound
+        /// displays are told.
         /// </summary>
         long _money;
         /// <summary>
@@ -318,7 +318,7 @@ namespace General.GameClasses
             #endregion
             // Once the loop ends, money plus balance is non-negative, so the treasury never ends
             // the year in debt.
-            _money += Balance;
+            Money += Balance;
 
             #region actions track
 

@@ -36,7 +36,7 @@ namespace General.GameClasses
         {
             Name = name;
             CurLevel = 1;
-            OriginalTNL = (int)(Math.Pow((double)(20 / Game.world.countriesNum), 0.625) * (Game.world.size * Game.world.size * (1 - Game.world.WaterPercent)) / 100);
+            OriginalTNL = (int)(Math.Pow(20.0 / Game.world.countriesNum, 0.625) * (Game.world.size * Game.world.size * (1 - Game.world.WaterPercent)) / 100);
             Progress = 0;
             sci = s;
         }

@@ -16,8 +16,8 @@ namespace General.GameClasses
     public class Warlord : INotifyPropertyChanged
     {
         /// <summary>
-        /// Holds the highest ID seen so far and is shared by all instances. Loaded leaders raise it
-        /// and new ones take the next value, so fresh IDs stay above loaded ones.
+        /// Holds the highest ID seen so far and is shared by all instances. Leaders from a packet raise
+        /// it; new ones and those loaded from a string take the next value, so IDs never repeat.
         /// </summary>
         public static int LastID;
         ///  <summary>
@@ -220,6 +220,7 @@ namespace General.GameClasses
 
         public Warlord(Country c, string Info)
         {
+            this.ID = ++LastID;
             country = c;
             // The fields are a type flag ("A" means admiral, anything else general), name index,
             // age, morale, skill, speed, units, order as its enum number, and target ID. A short

@@ -48,7 +48,7 @@ namespace General.GameClasses
             // Инициализируем всех
             for (int i = 0; i < size; i++)
                 for (int j = 0; j < size; j++)
-                    matrix[i, j] = new PointState();
+                    matrix[i, j] = new PointState { point = new TPoint { x = i, y = j } };
 
             SetMap(mapMatrix);
         }
@@ -128,15 +128,15 @@ namespace General.GameClasses
 
         public void CalcBorders()
         {
-            for (int i = 1; i < size; i++)
-                for (int j = 1; j < size; j++)
+            for (int i = 0; i < size; i++)
+                for (int j = 0; j < size; j++)
                 {
-                    if (matrix[i, j].CurOwner != matrix[i - 1, j].CurOwner)
+                    if (i > 0 && matrix[i, j].CurOwner != matrix[i - 1, j].CurOwner)
                     {
                         AddBorderPoint(matrix[i, j].point, matrix[i, j].CurOwner);
                         AddBorderPoint(matrix[i - 1, j].point, matrix[i - 1, j].CurOwner);
                     }
-                    if (matrix[i, j].CurOwner != matrix[i, j - 1].CurOwner)
+                    if (j > 0 && matrix[i, j].CurOwner != matrix[i, j - 1].CurOwner)
                     {
                         AddBorderPoint(matrix[i, j].point, matrix[i, j].CurOwner);
                         AddBorderPoint(matrix[i, j - 1].point, matrix[i, j - 1].CurOwner);

@@ -48,7 +48,7 @@ namespace General.Utils
                 return;
             }
 
-            if (defender.Border.Any(p => !Game.world.matrix[p.x, p.y].isSeaPoint))
+            if (defender.IsDead || defender.Border.Any(p => !Game.world.matrix[p.x, p.y].isSeaPoint))
                 return;
 
             foreach (PointState point in Game.world.matrix)

@@ -662,9 +662,9 @@ namespace General.Utils
         {
             return ((CountryEnum)id).ToString();
         }
+        private static readonly Random rnd = new Random();
         public static string GetRandomRulerName()
         {
-            var rnd = new Random();
             switch (rnd.Next(27))
             {
                 case 0: return LangRes.Lang.Ruler0;
@@ -957,7 +957,6 @@ namespace General.Utils
         }
         public static string GetRandomGeneralName()
         {
-            var rnd = new Random();
             return GetGeneralName(rnd.Next(60));
         }
     }
