@@ -127,6 +127,52 @@ namespace General.Tests
             }
             Assert.Contains("Can't connect to server", said.ToString());
             Assert.False(GameClasses.Game.IsOnline);
+            IsolatedStorageSettings.ApplicationSettings["LastServerIP"] = "127.0.0.1";
+            GoOnline();
+        }
+
+        [Fact]
+        public void PacketsOfTwoBytesAndEmptyOnesAreReadPast()
+        {
+            var message = new MessagePacket { Sender = "Srv", Message = "after" }.Build();
+            using var server = ServerThatSends(new byte[] { 0, 2, (byte)'-', (byte)'x', 0, 0, (byte)(message.Length >> 8), (byte)message.Length }.Concat(message).ToArray());
+            Do("tap Online", "select MainPivot 1");
+            Until("Srv: after");
+        }
+
+        [Fact]
+        public void AfterTheServerDroppedTheAppItTalksOnANewConnection()
+        {
+            using (ServerThatSends(new byte[0]))
+            {
+                GoOnline();
+                Do("select MainPivot 1", "type ChatMessageTB one", "tap SendBtn", "type ChatMessageTB two", "tap SendBtn");
+                Until("== MainPage");
+            }
+            IsolatedStorageSettings.ApplicationSettings["LastServerIP"] = "127.0.0.1";
+            using var raw = new RawPlayer("Rawy");
+            GoOnline();
+            raw.Send(new MessagePacket { Message = "hi again" });
+            Do("select MainPivot 1");
+            Until("Rawy: hi again");
+        }
+
+        // A server on another loopback address: it reads the app's hello, sends these bytes and closes the connection.
+        private static TcpListener ServerThatSends(byte[] bytes)
+        {
+            IsolatedStorageSettings.ApplicationSettings["LastServerIP"] = "127.0.0.3";
+            var listener = new TcpListener(System.Net.IPAddress.Parse("127.0.0.3"), 2043);
+            listener.Start();
+            listener.AcceptTcpClientAsync().ContinueWith(t =>
+            {
+                using var client = t.Result;
+                var s = client.GetStream();
+                var head = new byte[2];
+                s.ReadExactly(head, 0, 2);
+                s.ReadExactly(new byte[(head[0] << 8) + head[1]]);
+                s.Write(bytes);
+            });
+            return listener;
         }
 
         // The app creates a two-country game, the raw player joins it, the app starts it: both are on their first turn.

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using General.Utils;
@@ -95,7 +96,8 @@ namespace General.OnlineGameClasses
 
         void SocketConnect(string IP, int Port)
         {
-            // First we create the socket and the event arguments
+            // First we release the previous connection, then we create the socket and the event arguments
+            Disconnect();
             connection = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) {NoDelay = true};
             SendArgs = new SocketAsyncEventArgs();
             ReceiveArgs = new SocketAsyncEventArgs();
@@ -131,12 +133,14 @@ namespace General.OnlineGameClasses
             SendArgs.Completed -= args_Completed;
             ReceiveArgs.Completed -= args_Completed;
 
-            // Null them out
+            // Null them out; no send or packet of this connection is in progress any more
             SendArgs = null;
             ReceiveArgs = null;
+            isSending = false;
+            needToListen = 0;
 
-            // Disconnect the socket and close it
-            connection.Shutdown(SocketShutdown.Both);
+            // Disconnect the socket (if it was connected) and close it
+            if (connection.Connected) connection.Shutdown(SocketShutdown.Both);
             connection.Close();
 
             // set to null
@@ -167,15 +171,18 @@ namespace General.OnlineGameClasses
                         break;
                     case SocketAsyncOperation.Receive:
                     {
-                        if(receiveBuffer.Length == 0)
+                        if(receiveBuffer.Length == 0 || e.BytesTransferred == 0) // Nothing received: the connection was closed
                         {
 
                         }
-                        else if (receiveBuffer.Length == 2) // Initial receive (packet header)
+                        else if (needToListen <= 0) // Initial receive (packet header)
                         {
                             needToListen = (receiveBuffer[0] << 8) + receiveBuffer[1];
-                            if (needToListen == 0) // No packet
+                            if (needToListen == 0) // No packet: an empty one, listen for the next
+                            {
+                                StartListening(2);
                                 break;
+                            }
                             StartListening(needToListen);
                         }
                         else // Not an initial receive (the packet)
@@ -214,18 +221,21 @@ namespace General.OnlineGameClasses
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SendQueuePacket()
         {
             if (_packetQueue.Count > 0)
             {
+                var packet = _packetQueue.First();
                 try
                 {
-                    var packet = _packetQueue.First();
                     _packetQueue.Remove(packet);
                     Send(packet);
                 }
                 catch (Exception)
                 {
+                    _packetQueue.Insert(0, packet);
+                    OnNetworkError(SocketError.SocketError);
                 }
             }
         }
@@ -264,7 +274,9 @@ namespace General.OnlineGameClasses
         private readonly System.Collections.Generic.List<Packet> _packetQueue =
             new System.Collections.Generic.List<Packet>();
 
-        // This method will send an array of bytes that represent a packet, usually made by calling Packet.Build
+        // This method will send an array of bytes that represent a packet, usually made by calling Packet.Build.
+        // The game, the idle timer and send completions call it from different threads, so it runs one call at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Send(Packet packet)
         {
             if (!isSending && isConnected)

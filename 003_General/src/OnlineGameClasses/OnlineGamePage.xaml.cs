@@ -21,9 +21,6 @@ namespace General.OnlineGameClasses {
         public OnlineGamePage() {
             InitializeComponent();
             DataContext = viewModel;
-            viewModel.NextTurn += new UpdateEvent(ViewModelNextTurn);
-            viewModel.PlayerLost += new UpdateEvent(viewModel_PlayerLost);
-            viewModel.PlayerWin += new UpdateEvent(viewModel_PlayerWin);
         }
 
         #region EventHandlers
@@ -89,6 +86,10 @@ namespace General.OnlineGameClasses {
 
         protected override void OnNavigatedTo(NavigationEventArgs e) {
             base.OnNavigatedTo(e);
+            // Subscribed while the page is shown (OnNavigatedFrom unsubscribes), so pages left behind don't react.
+            viewModel.NextTurn += new UpdateEvent(ViewModelNextTurn);
+            viewModel.PlayerLost += new UpdateEvent(viewModel_PlayerLost);
+            viewModel.PlayerWin += new UpdateEvent(viewModel_PlayerWin);
             viewModel.Activate(Dispatcher);
             if (!App.IsTrial) {
                 EventsLB.Height = 298;

@@ -125,7 +125,8 @@ namespace General.ViewModels {
                 dispatcher.BeginInvoke(() => MessageBox.Show(packet.Message));
                 return;
             }
-            Chat += packet.Sender + ": " + packet.Message + "\n";
+            // Appended on the UI thread, as the player's own messages are, so that neither line is lost.
+            dispatcher.BeginInvoke(() => Chat += packet.Sender + ": " + packet.Message + "\n");
         }
 
         public void SendChatMessage(string text) {
@@ -143,9 +144,9 @@ namespace General.ViewModels {
                 return;
             }
             // Connected stays false until the Connected callback reports the result.
-            _netManager.Connect();
             State = Lang.Connecting;
             Connected = false;
+            _netManager.Connect();
         }
 
         public void Disconnect() {
