@@ -78,6 +78,13 @@ namespace General
                 MusicManager.StartPlay();
             }
             IsActive = true;
+            // Unloaded let go of the game's events; a page shown again takes them up again, once.
+            Game.GameOver -= new GameOverEventHandler(Game_GameOver);
+            Game.GameOver += new GameOverEventHandler(Game_GameOver);
+            Game.NextPlayerTurn -= new GameOverEventHandler(Game_NextPlayerTurn);
+            Game.NextPlayerTurn += new GameOverEventHandler(Game_NextPlayerTurn);
+            Fight.Kill -= new KillEventHandler(Fight_Kill);
+            Fight.Kill += new KillEventHandler(Fight_Kill);
             // Формируем элементы этого списка, как только становится доступным общее колличество компаний
             NeibListItems = new ListBoxItem[Game.world.countriesNum + 1];
             for (int i = 1; i <= Game.world.countriesNum; i++)
@@ -331,6 +338,9 @@ namespace General
         private void PhoneApplicationPage_Unloaded(object sender, RoutedEventArgs e)
         {
             IsActive = false;
+            Game.GameOver -= new GameOverEventHandler(Game_GameOver);
+            Game.NextPlayerTurn -= new GameOverEventHandler(Game_NextPlayerTurn);
+            Fight.Kill -= new KillEventHandler(Fight_Kill);
         }
     }
 }

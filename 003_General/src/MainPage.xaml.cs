@@ -198,7 +198,7 @@ namespace General
                             General.Utils.genUtils.DeleteSave(item.Info.ID);
                         }
                     }
-                    catch { MessageBox.Show(LangRes.Lang.Cant_Delete); }
+                    catch { Dispatcher.BeginInvoke(() => MessageBox.Show(LangRes.Lang.Cant_Delete)); }
                     Dispatcher.BeginInvoke(
                         new Action(() =>
                     {

@@ -93,6 +93,20 @@ namespace General.Tests
         }
 
         [Fact]
+        public void AProviderThatFailsIsDroppedAndTheNextOneShown()
+        {
+            Program.Start();
+            var ads = new UI.AdHell();
+            var list = (List<UI.ShowAdDelegate>)typeof(UI.AdHell).GetField("AdsList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ads);
+            int tries = 0;
+            list.Insert(0, () => { if (++tries < 5) throw new InvalidOperationException("adding the control failed"); });
+            typeof(UI.AdHell).GetMethod("ShowRandomAd", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ads, null);
+            Dispatcher.UI.DoEvents();
+            Assert.Equal(1, tries);
+            Assert.Contains(((Grid)ads.FindName("LayoutRoot")).Children, c => c is Microsoft.Advertising.Mobile.UI.AdControl);
+        }
+
+        [Fact]
         public void DisplayAdRefusesWithoutAppIdOrGrid()
         {
             Program.Start();

@@ -90,9 +90,16 @@ namespace General.Tests
             MediaPlayer.Stop(); // as when the app was not running
             app = Program.Start();
             Assert.StartsWith("Play", MediaPlayer.Log.Last());
+            for (int i = 0; i < 3; i++) // a song ends, the next one plays
+            {
+                MediaPlayer.Stop();
+                Microsoft.Xna.Framework.FrameworkDispatcher.Update();
+            }
+            Assert.StartsWith("Play", MediaPlayer.Log.Last());
             Do("select MainPanorama 4");
             Do("tap MusicCB");
             Assert.Equal("Stop", MediaPlayer.Log.Last());
+            Assert.Null(typeof(MediaPlayer).GetField("MediaStateChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)); // nothing waits for a song's end
             int played = MediaPlayer.Log.Count;
             Save("AppTestMusic", 2);
             App.GotoGamePage();

@@ -129,6 +129,13 @@ namespace General.Tests
             Assert.Equal((2, 4), (me.WarLords.Single().Soldiers, eco.FreeSoldiers));
             Do("select warlordsPage.OrdersLB 3");
             Assert.Equal((6, 0, PacketTypes.Packets.InGame.OrdersType.Attack), (me.WarLords[0].Soldiers, eco.FreeSoldiers, me.WarLords[0].Action));
+            // a split the player set stays while another leader is looked at
+            Do("type warlordsPage.ArmyNumSlider 5", "tap warlordsPage.NewGenBtn", "type warlordsPage.newGenWindow.SkillSlider 1", "type warlordsPage.newGenWindow.SpeedSlider 1",
+               "tap warlordsPage.newGenWindow.HireBtn", "select warlordsPage.GensList 1");
+            Assert.Equal((5, 0, 1), (me.WarLords[0].Soldiers, me.WarLords[1].Soldiers, eco.FreeSoldiers));
+            Do("select warlordsPage.GensList 0");
+            Assert.Equal((5, 0, 1), (me.WarLords[0].Soldiers, me.WarLords[1].Soldiers, eco.FreeSoldiers));
+            Do("select warlordsPage.GensList 1", "tap warlordsPage.DismissGenBtn");
 
             // Next: the year ends, the computer moves, and the fight is in the events list
             Do("select MainPivot 0", "tap NextButton", "select MainPivot 1");
@@ -196,6 +203,11 @@ namespace General.Tests
             Assert.Contains("ScoresTB: TextBlock \"" + LangRes.Lang.Scores + score + "\"", Screen);
             Assert.Contains("CountryNameTB1: TextBlock \"" + enemy.Name + "\"", Screen);
             Assert.Equal(rankScores + score, AppSettings.GameRankScores);
+            Do("tap ShareButton");
+            var page = (FrameworkElement)app.RootFrame.Content; // back from sharing, the page is loaded again
+            System.Windows.Xaml.XamlLoader.SetLoaded(page, false);
+            System.Windows.Xaml.XamlLoader.SetLoaded(page, true);
+            Assert.Equal(rankScores + score, AppSettings.GameRankScores);
 
             Do("tap LoseButton");
             Assert.Contains("== StatPage", Screen);
@@ -210,8 +222,12 @@ namespace General.Tests
         {
             app = Program.Start();
             NewGame(2, 30, "Ann");
+            var first = app.RootFrame.Content;
             Do("tap NextButton", "tap NextButton", "back");
             NewGame(3, 30, "Ben");
+            Delegate Listeners(Type t, string name) => (Delegate)t.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(new[] { Listeners(typeof(Game), "GameOver"), Listeners(typeof(Game), "NextPlayerTurn"), Listeners(typeof(Fight), "Kill") }
+                .SelectMany(d => d.GetInvocationList()), d => d.Target == first); // the first game's page no longer answers
             Assert.Equal((1, "Ben", 3), (Game.CurYear, Game.CurCountry.RulerName, Game.world.countriesNum));
             Assert.True(Game.CurCountry.Eco.Peasants > 0);
             Assert.Null(Game.Winner);

@@ -141,6 +141,7 @@ namespace General.UI
                 }
                catch (Exception ex)
                { if (AdsList.Count == 0) return;
+                   AdsList.RemoveAt(0);
                    ShowRandomAd(); 
                }
             });

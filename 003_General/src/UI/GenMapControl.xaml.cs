@@ -44,6 +44,9 @@ namespace General.UI
 		private void MapCnv_DoubleTap(object sender, GestureEventArgs e)
 		{
 			Point p = e.GetPosition(MapCnv);
+			// As in MapCnv_ManipulationDelta, the center's move is made up in the translation so the view stays still.
+			MapTransform.TranslateX += (p.X - MapTransform.CenterX) * (MapTransform.ScaleX - 1);
+			MapTransform.TranslateY += (p.Y - MapTransform.CenterY) * (MapTransform.ScaleY - 1);
 			MapTransform.CenterX = p.X;
 			MapTransform.CenterY = p.Y;
 			// Each double tap zooms 20% around the tapped point, e.g. 1.0 → 1.2 → 1.44.

@@ -81,7 +81,10 @@ namespace General.UI
 			this.SpeedTB.Text = Lang.Speed + (wl.Speed);
 			this.MoraleTB.Text = Lang.Morale + (wl.Morale);
 			
+			// The slider still holds the last leader's count; fitting it to this one moves no units.
+			this.ArmyNumSlider.ValueChanged -= SoldiersNumSlider_ValueChanged;
 			UpdateGenSlider();
+			this.ArmyNumSlider.ValueChanged += SoldiersNumSlider_ValueChanged;
 		}
 
 
@@ -115,6 +118,8 @@ namespace General.UI
 		public void UpdateOrdersLB(Warlord gen)
 		{
 			this.OrdersLB.Items.Clear();
+			// Selecting the leader's own order below only shows it: its units stay as the player set them.
+			this.OrdersLB.SelectionChanged -= OrdersLB_SelectionChanged;
 
 			var item3 = new OrderListItem() { Order = OrdersType.Rest, Target = 0, Content = Lang.Rest };
 			var item2 = new OrderListItem() { Order = OrdersType.Study, Target = 0, Content = Lang.Study };
@@ -163,12 +168,11 @@ namespace General.UI
 					this.OrdersLB.Items.Add(item);
 					if ( gen.Action == OrdersType.Attack && gen.Target == i )
 					{
-						// Setting SelectedItem in this method raises OrdersLB_SelectionChanged,
-						// which writes the order back and reruns its unit transfer.
 						this.OrdersLB.SelectedItem = item;
 					}
 				}
 			}
+			this.OrdersLB.SelectionChanged += OrdersLB_SelectionChanged;
 		}
 
 		private void GensList_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -46,6 +46,7 @@ namespace General.Utils
             MediaPlayer.IsRepeating = false;
             MediaPlayer.Play(Song.FromUri(SongNumber + " Wargeit", new Uri("Music\\" + SongNumber + ".mp3", UriKind.Relative)));
             SongNumber = (SongNumber % 9) + 1;
+            MediaPlayer.MediaStateChanged -= new EventHandler<EventArgs>(StateChanged);
             MediaPlayer.MediaStateChanged += new EventHandler<EventArgs>(StateChanged);
         }
 
