@@ -63,10 +63,10 @@ namespace General
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            MusicManager.PlayLacrimosa();
             // Loaded comes again when the app comes back (e.g. from sharing): the defeat is shown and scored once.
             if (ReceivedScores != null)
                 return;
-            MusicManager.PlayLacrimosa();
             Country c;
             int score;
 

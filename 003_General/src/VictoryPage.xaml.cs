@@ -82,6 +82,9 @@ namespace General
             MusicManager.PlayVictoryFanfare();
 
             VictoryAnimation.Begin();
+            // Loaded comes again when the app comes back (e.g. from sharing): the victory is scored and recorded once.
+            if (ReceivedScores != null)
+                return;
             if (Game.IsOnline)
             {
                 WinnerNameTB.Text = AppSettings.PlayerNick;

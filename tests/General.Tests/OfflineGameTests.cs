@@ -218,6 +218,30 @@ namespace General.Tests
         }
 
         [Fact]
+        public void GameWon_TheVictoryIsScoredAndRecordedOnce_EvenWhenTheAppComesBackToIt()
+        {
+            app = Program.Start();
+            NewGame(2, 12, "Ann");
+            var me = Game.CurCountry;
+            me.Eco.Money = 1000000;
+            me.Eco.Peasants = 1000;
+            genUtils.HireSoldiers(300);
+            me.Eco.BuyWarLord(30, 30, 100, PacketTypes.Packets.InGame.GenType.General);
+            me.WarLords[0].Target = 2;
+            me.WarLords[0].Action = PacketTypes.Packets.InGame.OrdersType.Attack;
+            me.WarLords[0].GetAllUnits();
+            int rankScores = AppSettings.GameRankScores;
+            Assert.True(Until("== VictoryPage", "tap NextButton", 20));
+            int won = AppSettings.GameRankScores - rankScores, records = new SaveDataContext().Records.Count();
+            Assert.True(won > 0);
+            Do("tap ShareButton");
+            var page = (FrameworkElement)app.RootFrame.Content; // back from sharing, the page is loaded again
+            System.Windows.Xaml.XamlLoader.SetLoaded(page, false);
+            System.Windows.Xaml.XamlLoader.SetLoaded(page, true);
+            Assert.Equal((rankScores + won, records), (AppSettings.GameRankScores, new SaveDataContext().Records.Count()));
+        }
+
+        [Fact]
         public void SecondNewGame_InTheSameRun_StartsAfresh()
         {
             app = Program.Start();
