@@ -1,0 +1,42 @@
+using System;
+
+namespace PacketTypes.Packets.Other
+{
+    public class StatusReportPacket : StringPacket
+    {
+        protected const string Signature = "report";
+
+        public string ReportData;
+
+		public override bool? IsClientPacket { get { return false; } }
+
+
+		public StatusReportPacket(byte[] data) : base(data) {}
+		public StatusReportPacket() : base() {}
+
+        public static bool RecognizeSignature(string sign)
+        {
+            return sign.StartsWith("-report");
+        }
+
+        public override void Parse()
+        {
+            base.Parse();
+
+            try
+            {
+                ReportData = StringData.Split('=')[1];
+            }
+            catch (Exception)
+            {
+                ReportData = "?";
+            }
+        }
+
+        public override byte[] Build()
+        {
+            StringData = "report=" + ReportData;
+			return base.Build();
+        }
+    }
+}
