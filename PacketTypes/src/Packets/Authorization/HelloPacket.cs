@@ -51,7 +51,7 @@ namespace PacketTypes.Packets.Authorization
       {
           XmlData = new XElement(Signature,
                                   new XAttribute("nick", PlayerName),
-                                  new XAttribute("protocol", "1"),
+                                  new XAttribute("protocol", ProtocolVersion),
                                   new XAttribute("lang",Language),
                                   DeviceID);
       }
