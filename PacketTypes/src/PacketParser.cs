@@ -1,6 +1,5 @@
 using System;
 
-
 namespace PacketTypes
 {
 	using PacketTypes.Packets;

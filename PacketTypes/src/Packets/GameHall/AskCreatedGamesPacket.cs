@@ -7,7 +7,7 @@ namespace PacketTypes.Packets.GameHall
     public AskCreatedGamesPacket(byte[] data) : base(data) { }
     public AskCreatedGamesPacket() { }
 
-    public new static bool RecognizeSignature(string sign)
+    public static bool RecognizeSignature(string sign)
     {
       return sign.StartsWith("-" + Signature);
     }

@@ -7,9 +7,9 @@ namespace PacketTypes.Packets.InGame
     public PassPacket(byte[] data) : base(data) { }
     public PassPacket() { }
 
-    public new static bool RecognizeSignature(string sign)
+    public static bool RecognizeSignature(string sign)
     {
-      return sign.StartsWith(("-" + Signature));
+      return sign.StartsWith("-" + Signature);
     }
 
     public override bool? IsClientPacket
