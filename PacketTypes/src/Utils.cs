@@ -81,8 +81,8 @@ namespace PacketTypes
 
     private static void DecodeLine(char cur, string len, List<byte> res, int size)
     {
-      int lenmun = (len.Length > 0) ? int.Parse(len) : 1;
-      if (lenmun > size - res.Count)
+      int lenNum = (len.Length > 0) ? int.Parse(len) : 1;
+      if (lenNum > size - res.Count)
       {
         throw new Exception("Invalid Map");
       }
@@ -91,8 +91,8 @@ namespace PacketTypes
 
     private static void DecodeLine(char cur, string len, List<byte> res)
     {
-      int lenmun = (len.Length > 0) ? int.Parse(len) : 1;
-      for (int i = 0; i < lenmun; i++)
+      int lenNum = (len.Length > 0) ? int.Parse(len) : 1;
+      for (int i = 0; i < lenNum; i++)
       {
         if (cur>='a')
         {
