@@ -27,7 +27,7 @@ namespace PacketTypes.Packets.GameHall
 
     public override byte[] Build()
     {
-      StringData = "join=" + JoinGameID;
+      StringData = Signature + "=" + JoinGameID;
       return base.Build();
     }
   }

@@ -20,7 +20,7 @@ namespace PacketTypes.Packets.GameHall
 
     public override byte[] Build()
     {
-       StringData = "remgame=" + GameId;
+       StringData = Signature + "=" + GameId;
        return base.Build();
     }
 

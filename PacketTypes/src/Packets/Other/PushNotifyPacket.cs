@@ -35,7 +35,7 @@ namespace PacketTypes.Packets.Other
 
     public override byte[] Build()
     {
-      StringData = "pushurl=" + Url;
+      StringData = Signature + "=" + Url;
       return base.Build();
     }
   }

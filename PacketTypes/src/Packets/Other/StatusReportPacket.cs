@@ -16,7 +16,7 @@ namespace PacketTypes.Packets.Other
 
         public static bool RecognizeSignature(string sign)
         {
-            return sign.StartsWith("-report");
+            return sign.StartsWith("-" + Signature);
         }
 
         public override void Parse()
@@ -35,7 +35,7 @@ namespace PacketTypes.Packets.Other
 
         public override byte[] Build()
         {
-            StringData = "report=" + ReportData;
+            StringData = Signature + "=" + ReportData;
 			return base.Build();
         }
     }
