@@ -40,10 +40,10 @@ namespace PacketTypes.Packets.InGame
         color = Convert.ToInt32(col.Value, 16);
       }
 
-      XAttribute country1 = data.Attribute("country");
-      if (country1 != null)
+      XAttribute xaCountry = data.Attribute("country");
+      if (xaCountry != null)
       {
-        country = Convert.ToInt32(country1.Value);
+        country = Convert.ToInt32(xaCountry.Value);
       }
 
       XAttribute fight = data.Attribute("fight");
