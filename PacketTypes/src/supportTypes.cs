@@ -12,7 +12,7 @@ namespace PacketTypes
     /// <summary>
     /// Ивент, на случай ошибок при парсинге пакетов
     /// </summary>
-    /// <param name="sing">Сигнатура пакета</param>
+    /// <param name="sign">Сигнатура пакета</param>
     /// <param name="ex">Исключение</param>
-    public delegate void ParseFailedEvent(String sing, Exception ex);
+    public delegate void ParseFailedEvent(String sign, Exception ex);
 }
