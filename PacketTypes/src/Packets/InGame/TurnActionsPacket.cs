@@ -263,13 +263,11 @@ namespace PacketTypes.Packets.InGame
 
         public XElement Build()
         {
-            var data = new XElement("buy"
+            return new XElement("buy"
                  , new XAttribute("id", id)
                  , new XAttribute("stat", age + "," + speed + "," + skill)
                  , new XAttribute("type", type)
                  , new XAttribute("name", Name));
-
-            return data;
         }
     }
 }
