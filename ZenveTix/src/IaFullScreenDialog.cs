@@ -18,7 +18,7 @@ namespace ZenveTix
     public class IaFullScreenDialog
     {
         public event EventHandler Closed;
-        Popup p;
+        Popup popup;
         WebBrowser webBrowser;
         string requestUrl;
         string sessionId;
@@ -37,11 +37,11 @@ namespace ZenveTix
             aid = appId;
 
             Size size = Application.Current.RootVisual.RenderSize;
-            p = new Popup();
+            popup = new Popup();
 
-            p.Closed += new EventHandler(p_Closed);
+            popup.Closed += new EventHandler(popup_Closed);
 
-            StackPanel s = new StackPanel();            
+            StackPanel panel = new StackPanel();            
 
             webBrowser = new WebBrowser()
             {
@@ -60,22 +60,22 @@ namespace ZenveTix
             grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Star) });
             Grid.SetRow(webBrowser, 0);
             grid.Children.Add(webBrowser);            
-            s.Children.Add(grid);
-            s.Width = size.Width;
+            panel.Children.Add(grid);
+            panel.Width = size.Width;
             if (SystemTray.IsVisible)
             {
                 size.Height = size.Height - 30;
                 webBrowser.Height = size.Height;
-                s.Margin = new Thickness(0, 30, 0, 0);
+                panel.Margin = new Thickness(0, 30, 0, 0);
             }
             else
             {
-                s.Margin = new Thickness(0, 0, 0, 0);
+                panel.Margin = new Thickness(0, 0, 0, 0);
             }
-            s.Height = size.Height;
+            panel.Height = size.Height;
 
-            p.Child = s;
-            p.IsOpen = true;
+            popup.Child = panel;
+            popup.IsOpen = true;
         }
 
         private void webBrowser_LoadCompleted(object sender, NavigationEventArgs e)
@@ -83,7 +83,7 @@ namespace ZenveTix
             if (e.Uri.ToString().Contains("torranor-skip")
                 || e.Uri.ToString().Contains("wvClickUpdate"))
             {
-                p.IsOpen = false;
+                popup.IsOpen = false;
             }
             else
             {
@@ -103,12 +103,12 @@ namespace ZenveTix
                 }
                 catch (Exception)
                 {
-                    p.IsOpen = false;
+                    popup.IsOpen = false;
                 }
             }
         }
 
-        void p_Closed(object sender, EventArgs e)
+        void popup_Closed(object sender, EventArgs e)
         {
             NotifyClosed(e);
         }
@@ -137,7 +137,7 @@ namespace ZenveTix
             if (e.Uri.ToString().Contains("torranor-skip")
                 || e.Uri.ToString().Contains("wvClickUpdate"))
             {
-                p.IsOpen = false;
+                popup.IsOpen = false;
             }
         }        
     }

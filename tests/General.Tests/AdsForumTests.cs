@@ -120,7 +120,7 @@ namespace General.Tests
         {
             Program.Start();
             const string request = "http://wv.adserver.example/simpleM2M/clientRequestWVFullScreenTouch?aid=app";
-            (Popup, WebBrowser) Open(IaFullScreenDialog d) => ((Popup)Field(d, "p"), (WebBrowser)Field(d, "webBrowser"));
+            (Popup, WebBrowser) Open(IaFullScreenDialog d) => ((Popup)Field(d, "popup"), (WebBrowser)Field(d, "webBrowser"));
             object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
             var (popup, browser) = Open(new IaFullScreenDialog(request, "app"));
