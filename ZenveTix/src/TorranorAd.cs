@@ -234,7 +234,7 @@ namespace ZenveTix
                 }
             }
 
-            byte[] hidObj = ((byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId"));
+            byte[] hidObj = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
             if (hidObj != null && hidObj.Length > 0)
             {
                 iaBaseRequest += @"&hid=" + Convert.ToBase64String(hidObj);
@@ -467,8 +467,7 @@ namespace ZenveTix
 
             var elements = VisualTreeHelper.FindElementsInHostCoordinates(bounds, page);
             
-            bool isObstructed = elements != null && elements.Count() > 0 && !IsElementChildOf(elements.First(), target);
-            return isObstructed;            
+            return elements != null && elements.Count() > 0 && !IsElementChildOf(elements.First(), target);
         }
 
         private static bool IsElementChildOf(DependencyObject element, DependencyObject parent)
