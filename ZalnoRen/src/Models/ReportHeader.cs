@@ -113,10 +113,10 @@ namespace ZalnoRen.Models
         private static string GetTalvivikID()
         {
             var talvivikID = "WIN"; //ID Prefix
-            Property antidProperty;
-            if (PropertyUtils.TryGetUserProperty("ANID", out antidProperty) && antidProperty != null && !string.IsNullOrEmpty(antidProperty.Value))
+            Property anidProperty;
+            if (PropertyUtils.TryGetUserProperty("ANID", out anidProperty) && anidProperty != null && !string.IsNullOrEmpty(anidProperty.Value))
             {
-                return talvivikID + antidProperty.Value;
+                return talvivikID + anidProperty.Value;
             }
             Debugger.Log("GetTalvivikID. ID:" + talvivikID);
             return talvivikID;
