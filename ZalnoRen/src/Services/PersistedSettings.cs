@@ -42,7 +42,7 @@ namespace ZalnoRen.Services
 
         #region Public Constants
 
-        public const int DefaultSessionContinueSessions = 10;
+        public const int DefaultSessionContinueSeconds = 10;
         public const bool DefaultEndOfSessionReporting = true;
         public const int DefaultReportDelay = 0;
 
@@ -76,7 +76,7 @@ namespace ZalnoRen.Services
         {
             // This is the grace period in seconds: a paused session that ended less than this long
             // ago is revived, and zero or less turns revival off.
-            get { return PersistedSettingUtils.GetValueOrDefault(SessionContinueSecondsKeyName, DefaultSessionContinueSessions); }
+            get { return PersistedSettingUtils.GetValueOrDefault(SessionContinueSecondsKeyName, DefaultSessionContinueSeconds); }
             set { PersistedSettingUtils.AddOrUpdateValue(SessionContinueSecondsKeyName, value); }
         }
 

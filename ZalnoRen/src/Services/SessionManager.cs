@@ -163,7 +163,7 @@ namespace ZalnoRen.Services
 
                     PersistedSettings.CurrentSessionStoreName = _session.StoreName;
                     // Each new session resets the grace period to its default of 10 seconds.
-                    PersistedSettings.SessionContinueSeconds = PersistedSettings.DefaultSessionContinueSessions;
+                    PersistedSettings.SessionContinueSeconds = PersistedSettings.DefaultSessionContinueSeconds;
                     Debugger.Log("Created new session:" + _session.StoreName);
                 }
                 else if (action == Action.End)
