@@ -79,7 +79,7 @@ namespace ZalnoRen.Services
                             report.Write(new CustomBinaryWriter(memstream));
                             Debugger.Log("Post. URI:" + uri + ". DataSize:" + memstream.Length + ". Sessions:" + string.Join(",", _reportedStoreNames.ToArray()));
                             _activeReportSubmissionTime = DateTime.Now;
-                            postUtils.Post(new Uri(uri, UriKind.Absolute), memstream.ToArray(), AsynPostResponseCallBack);
+                            postUtils.Post(new Uri(uri, UriKind.Absolute), memstream.ToArray(), AsyncPostResponseCallBack);
                         }
                         Debugger.Log("SendReports: End.");
                     }
@@ -103,7 +103,7 @@ namespace ZalnoRen.Services
             return sessions;
         }
 
-        public void AsynPostResponseCallBack(HttpWebResponse response)
+        public void AsyncPostResponseCallBack(HttpWebResponse response)
         {
             lock (this)
             {
