@@ -1,6 +1,6 @@
 /*
  * Saves each session as its own file, named by its StoreName, under BaseDir. It lists and loads
- * session files by the Session_ prefix and keeps their count at MaxSessionsStored. Save stamps the
+ * session files by Session.FilePrefix and keeps their count at MaxSessionsStored. Save stamps the
  * end time, writes the file and then trims the set. GetLatest picks the last name in the listing
  * that IsolatedStorageUtils returns, and SessionManager uses it to decide whether a paused session
  * can be revived.
@@ -39,13 +39,13 @@ namespace ZalnoRen.Services
 
         public static List<Session> GetAll()
         {
-            return IsolatedStorageUtils.GetAll<Session>(BaseDir, "Session_");
+            return IsolatedStorageUtils.GetAll<Session>(BaseDir, Session.FilePrefix);
         }
 
 
         public static Session GetLatest()
         {
-            string[] files = IsolatedStorageUtils.GetAllFileNames(BaseDir, "Session_");
+            string[] files = IsolatedStorageUtils.GetAllFileNames(BaseDir, Session.FilePrefix);
             // With no saved files this returns null, which SessionManager treats as nothing to
             // revive.
             if (files.Count() > 0)
@@ -74,7 +74,7 @@ namespace ZalnoRen.Services
         public static List<Session> GetSessionsFromBinary()
         {
             List<Session> sessions = new List<Session>();
-            string[] saveFiles = IsolatedStorageUtils.GetAllFileNames(BaseDir, "Session_");
+            string[] saveFiles = IsolatedStorageUtils.GetAllFileNames(BaseDir, Session.FilePrefix);
             foreach (string fileName in saveFiles)
             {
                 byte[] sessionData = IsolatedStorageUtils.GetBinaryData(SessionPersistenceManager.BaseDir, fileName);
@@ -93,7 +93,7 @@ namespace ZalnoRen.Services
             // listing at once.
             lock (typeof(SessionPersistenceManager))
             {
-                string[] files = IsolatedStorageUtils.GetAllFileNames(BaseDir, "Session_");
+                string[] files = IsolatedStorageUtils.GetAllFileNames(BaseDir, Session.FilePrefix);
                 if (files.Length > PersistedSettings.MaxSessionsStored)
                 {
                     // Files are deleted from the front of the listing: with 12 files and a limit
