@@ -115,7 +115,7 @@ namespace ZalnoRen.Models
             PageViewCount = reader.ReadInt32();
             Jailbroken = reader.ReadSByte();
             Cracked = reader.ReadSByte();
-            UserGender = (Gender)Convert.ToInt16(reader.ReadSByte());
+            UserGender = (Gender)reader.ReadSByte();
             var hasBirthdate = reader.ReadBoolean();
             if (hasBirthdate)
                 UserBirthdate = reader.ReadTalvivikTimeStamp();
