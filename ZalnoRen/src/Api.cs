@@ -72,8 +72,6 @@ namespace ZalnoRen
             {
                 Debugger.Log("Call EndSession.");
                 SessionManager.Current.EndSession();
-
-                bool isEndOfSessionReporting = PersistedSettings.EndOfSessionReporting;
             }
             catch (Exception ex)
             {
