@@ -16,9 +16,7 @@ namespace General.Utils
             if (time < 0)
                 return "";
             // For 125 this gives "2:05". Minutes are not capped, so 3600 gives "60:00".
-            string strTime = String.Format("{0}:{1}", time / 60, (time % 60).ToString("D2"));
-
-            return strTime;
+            return String.Format("{0}:{1}", time / 60, (time % 60).ToString("D2"));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
