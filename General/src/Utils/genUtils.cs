@@ -351,8 +351,7 @@ namespace General.Utils
         {
             double mapScale = 0.01 * Game.world.size;
             mapScale *= mapScale;
-            int res = (int)(mapScale * 5000 * (skill + 4.0 * Math.Sqrt(skill * speed) + speed) / age);
-            return res;
+            return (int)(mapScale * 5000 * (skill + 4.0 * Math.Sqrt(skill * speed) + speed) / age);
         }
         #region WrappersForCurCountry
         public static void HireSoldiers(int x)
@@ -433,105 +432,45 @@ namespace General.Utils
             switch ((CountryEnum)id)
             {
                 case CountryEnum.Argentina:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/ArgentinaFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/ArgentinaFlag.png", UriKind.Relative)) };
                 case CountryEnum.Australia:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/AustraliaFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/AustraliaFlag.png", UriKind.Relative)) };
                 case CountryEnum.Brazil:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/BrazilFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/BrazilFlag.png", UriKind.Relative)) };
                 case CountryEnum.Canada:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/CanadaFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/CanadaFlag.png", UriKind.Relative)) };
                 case CountryEnum.China:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/ChinaFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/ChinaFlag.png", UriKind.Relative)) };
                 case CountryEnum.England:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/EnglandFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/EnglandFlag.png", UriKind.Relative)) };
                 case CountryEnum.France:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/FranceFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/FranceFlag.png", UriKind.Relative)) };
                 case CountryEnum.Germany:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/GermanyFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/GermanyFlag.png", UriKind.Relative)) };
                 case CountryEnum.India:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/IndiaFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/IndiaFlag.png", UriKind.Relative)) };
                 case CountryEnum.Iraq:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/IraqFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/IraqFlag.png", UriKind.Relative)) };
                 case CountryEnum.Italy:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/ItalyFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/ItalyFlag.png", UriKind.Relative)) };
                 case CountryEnum.Japan:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/JapanFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/JapanFlag.png", UriKind.Relative)) };
                 case CountryEnum.Mexico:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/MexicoFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/MexicoFlag.png", UriKind.Relative)) };
                 case CountryEnum.Pakistan:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/PakistanFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/PakistanFlag.png", UriKind.Relative)) };
                 case CountryEnum.Poland:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/PolandFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/PolandFlag.png", UriKind.Relative)) };
                 case CountryEnum.Russia:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/RussiaFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/RussiaFlag.png", UriKind.Relative)) };
                 case CountryEnum.Spain:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/SpainFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/SpainFlag.png", UriKind.Relative)) };
                 case CountryEnum.Turkey:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/TurkeyFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/TurkeyFlag.png", UriKind.Relative)) };
                 case CountryEnum.USA:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/USAFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/USAFlag.png", UriKind.Relative)) };
                 case CountryEnum.Vietnam:
-                    {
-                        var res = new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/VietnamFlag.png", UriKind.Relative)) };
-                        return res;
-                    }
+                    return new Image { Source = new BitmapImage(new Uri("/General;component/CounryRes/VietnamFlag.png", UriKind.Relative)) };
             }
             return null;
         }
