@@ -403,20 +403,20 @@ namespace General.Utils
             foreach (var c in countries)
             {
                 var lbi = new ListBoxItem();
-                var stPanel = new Grid {Width = LB.Width};
-                stPanel.Children.Add(new TextBlock
+                var grid = new Grid {Width = LB.Width};
+                grid.Children.Add(new TextBlock
                     {
                         Text = c.Name + " - " + c.RulerName,
                         HorizontalAlignment = HorizontalAlignment.Left,
                         Foreground = new SolidColorBrush(Colors.White)
                     });
-                stPanel.Children.Add(new TextBlock
+                grid.Children.Add(new TextBlock
                     {
                         Text = c.TimeSpentPlaying.ToString("hh\\:mm\\:ss"),
                         HorizontalAlignment = HorizontalAlignment.Right,
                         Foreground = new SolidColorBrush(Colors.White)
                     });
-                lbi.Content = stPanel;
+                lbi.Content = grid;
                 LB.Items.Add(lbi);
             }
         }
