@@ -10,19 +10,19 @@ namespace General.OnlineGameClasses
         public static int ScientistsBought { get; private set; }
         public static int SoldiersBought { get; private set; }
         public static int ShipsBought { get; private set; }
-        public static List<Warlord> genList = new List<Warlord>();
+        public static List<Warlord> BoughtGensList = new List<Warlord>();
         public static List<Warlord> FiredGensList = new List<Warlord>();
 
         public static void Reset()
         {
             ShipsBought = SoldiersBought = ScientistsBought = 0;
-            genList.Clear();
+            BoughtGensList.Clear();
             FiredGensList.Clear();
         }
 
         public static void TrackWlBought(Warlord wl)
         {
-            genList.Add(wl);
+            BoughtGensList.Add(wl);
         }
 
         public static void TrackWlFire(Warlord warlord)

@@ -520,7 +520,7 @@ namespace General.ViewModels
                 tap.FiredGens.Add(wl.ID);
             }
             NewGenInfo gen;
-            foreach (Warlord wl in ActionTracker.genList)
+            foreach (Warlord wl in ActionTracker.BoughtGensList)
             {
                 gen = new NewGenInfo
                 {
