@@ -5,5 +5,5 @@ namespace General.OnlineGameClasses
 {
     public delegate void ConnectedEvent(bool isSuccessfully);
     public delegate void PacketReceivedEvent(Packet packet);
-    public delegate void NetworkErrorEvent(SocketError ex);
+    public delegate void NetworkErrorEvent(SocketError error);
 }

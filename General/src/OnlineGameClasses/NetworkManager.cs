@@ -314,10 +314,10 @@ namespace General.OnlineGameClasses
             }
         }
 
-        private void OnNetworkError(SocketError ex)
+        private void OnNetworkError(SocketError error)
         {
             if (NetworkError != null)
-                NetworkError(ex);
+                NetworkError(error);
         }
 
         private void OnPacketReceived(Packet packet)

@@ -180,14 +180,14 @@ namespace General.ViewModels {
             _chat = "";
         }
 
-        protected void _netManager_NetworkError(SocketError ex)
+        protected void _netManager_NetworkError(SocketError error)
         {
             // Errors are ignored while not marked connected. A failed first connect is handled in
             // _netManager_Connected instead.
             if(!Connected)return;
 
             Connected = _netManager.isConnected;
-            switch (ex)
+            switch (error)
             {
                 case SocketError.OperationAborted:
                 case SocketError.ConnectionAborted:
@@ -201,7 +201,7 @@ namespace General.ViewModels {
                         dispatcher.BeginInvoke(()=>MessageBox.Show("Network Error."));
                         // The logging call is wrapped so that a failure there cannot stop the
                         // return to the main page.
-                        try { Api.LogError("Network Error: " + ex, new System.Exception(ex.ToString())); } catch { }
+                        try { Api.LogError("Network Error: " + error, new System.Exception(error.ToString())); } catch { }
                         General.GameClasses.Game.IsOnline = false;
                         App.GotoMainPage();
                     }
