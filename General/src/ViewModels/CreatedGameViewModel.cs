@@ -171,10 +171,10 @@ namespace General.ViewModels
         {
             if (packet is WelcomePacket) 
             {
-                var tPacket = (packet as WelcomePacket);
-                if (tPacket.WelcomeMessage.Length > 0)
+                var welcomePacket = (packet as WelcomePacket);
+                if (welcomePacket.WelcomeMessage.Length > 0)
                 {
-                    dispatcher.BeginInvoke(() => System.Windows.MessageBox.Show(tPacket.WelcomeMessage));
+                    dispatcher.BeginInvoke(() => System.Windows.MessageBox.Show(welcomePacket.WelcomeMessage));
                 }
                 var joinGamePacket = new JoinGamePacket
                 {
@@ -245,9 +245,9 @@ namespace General.ViewModels
                     else
                     {
                         foreach (var p in packet.Pinfo) {
-                            var temp = _playersList.FirstOrDefault(x => x.Id == p.Id);
-                            if (temp != null)
-                                _playersList.Remove(temp);
+                            var leftPlayer = _playersList.FirstOrDefault(x => x.Id == p.Id);
+                            if (leftPlayer != null)
+                                _playersList.Remove(leftPlayer);
                         }
                     }
                 }
