@@ -151,8 +151,7 @@ namespace General.OnlineGameClasses {
             GenEvent evt = EventsLB.SelectedItem as GenEvent;
             if (evt != null) {
                 if (evt.fightInfo != null) {
-                    ExtendedFightInfo esInfo = new ExtendedFightInfo(evt.fightInfo);
-                    FightInfoPanel.Show(esInfo);
+                    FightInfoPanel.Show(new ExtendedFightInfo(evt.fightInfo));
                     EventsLB.SelectedItem = null;
                 }
             }

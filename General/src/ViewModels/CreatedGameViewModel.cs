@@ -307,8 +307,7 @@ namespace General.ViewModels
         }
         public void StartGame()
         {
-            var packet = new StartGamePacket();
-            _netManager.Send(packet);
+            _netManager.Send(new StartGamePacket());
         }
 
     }

@@ -219,8 +219,7 @@ namespace General.ViewModels
         {
             get
             {
-                ObservableCollection<ExtendedPlayerInfo> res = new ObservableCollection<ExtendedPlayerInfo>(AllPlayers.Where(p => p.IsTurnDone));
-                return res;
+                return new ObservableCollection<ExtendedPlayerInfo>(AllPlayers.Where(p => p.IsTurnDone));
             }
         }
 
@@ -228,8 +227,7 @@ namespace General.ViewModels
         {
             get
             {
-                ObservableCollection<ExtendedPlayerInfo> res = new ObservableCollection<ExtendedPlayerInfo>(AllPlayers.Where(p => !p.IsTurnDone));
-                return res;
+                return new ObservableCollection<ExtendedPlayerInfo>(AllPlayers.Where(p => !p.IsTurnDone));
             }
         }
         #endregion
@@ -558,8 +556,7 @@ namespace General.ViewModels
 
         public void PassTurn()
         {
-            PassPacket pp = new PassPacket();
-            _netManager.Send(pp);
+            _netManager.Send(new PassPacket());
         }
 
         public void ResumeGame(TurnResultPacket packet, string ID)
@@ -591,13 +588,11 @@ namespace General.ViewModels
                 if (!IsPlayerOnline)
                 {
                     uri = new Uri("/General;component/Images/Icons/GreyLight.png", UriKind.Relative);
-                    var brush = new ImageBrush { ImageSource = new BitmapImage(uri) };
-                    return brush;
+                    return new ImageBrush { ImageSource = new BitmapImage(uri) };
                 }
                 else
                 {
-                    var brush = new ImageBrush { ImageSource = new BitmapImage(uri) };
-                    return brush;
+                    return new ImageBrush { ImageSource = new BitmapImage(uri) };
                 }
             }
         }

@@ -85,8 +85,7 @@ namespace General.ViewModels
         {
             get
             {
-                var list = new ObservableCollection<ExtendedGameInfo>(All_GamesList.Where(g => g.userState != UserState.notJoin));
-                return list;
+                return new ObservableCollection<ExtendedGameInfo>(All_GamesList.Where(g => g.userState != UserState.notJoin));
             }
         }
 
@@ -94,8 +93,7 @@ namespace General.ViewModels
         {
             get
             {
-                var list = new ObservableCollection<ExtendedGameInfo>(All_GamesList.Where(g => g.CurrentTurn == 0));
-                return list;
+                return new ObservableCollection<ExtendedGameInfo>(All_GamesList.Where(g => g.CurrentTurn == 0));
             }
         }
 
