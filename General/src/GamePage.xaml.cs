@@ -304,11 +304,11 @@ namespace General
             else if (MainPivot.SelectedItem == InfoItem)
             {
                 UpdateInfo();
-                StoryboardInfoTexr.Begin();
+                StoryboardInfoText.Begin();
             }
             else
             {
-                StoryboardInfoTexr.Stop();
+                StoryboardInfoText.Stop();
                 if(MainPivot.SelectedItem == WarlordsItem)
                     warlordsPage.Update();
             }

@@ -138,9 +138,9 @@ namespace General.OnlineGameClasses {
                 UpdateHire();
             } else if (MainPivot.SelectedItem == InfoItem) {
                 UpdateInfo();
-                StoryboardInfoTexr.Begin();
+                StoryboardInfoText.Begin();
             } else {
-                StoryboardInfoTexr.Stop();
+                StoryboardInfoText.Stop();
                 if (MainPivot.SelectedItem == WarlordsItem) {
                     warlordsPage.Update();
                 }
