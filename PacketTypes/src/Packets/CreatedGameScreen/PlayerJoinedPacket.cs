@@ -31,8 +31,8 @@ namespace PacketTypes.Packets.CreatedGameScreen
         public override void Parse()
         {
             base.Parse();
-            var temp = XmlData.Attribute("isJoined");
-            isJoined = temp != null && Convert.ToBoolean(temp.Value);
+            var xaJoined = XmlData.Attribute("isJoined");
+            isJoined = xaJoined != null && Convert.ToBoolean(xaJoined.Value);
 
             Pinfo = new List<PlayerInfo>();
             PlayerInfo player;

@@ -104,17 +104,17 @@ namespace PacketTypes.Packets.InGame
 
         public void Parse(XElement data)
         {
-            var temp = data.Attribute("sci");
-            if (temp != null)
-                ScientistsBought = Convert.ToInt32(temp.Value);
+            var attribute = data.Attribute("sci");
+            if (attribute != null)
+                ScientistsBought = Convert.ToInt32(attribute.Value);
 
-            temp = data.Attribute("sol");
-            if (temp != null)
-                SoldiersBought = Convert.ToInt32(temp.Value);
+            attribute = data.Attribute("sol");
+            if (attribute != null)
+                SoldiersBought = Convert.ToInt32(attribute.Value);
 
-            temp = data.Attribute("ship");
-            if (temp != null)
-                ShipsBought = Convert.ToInt32(temp.Value);
+            attribute = data.Attribute("ship");
+            if (attribute != null)
+                ShipsBought = Convert.ToInt32(attribute.Value);
         }
 
         public XElement Build()
