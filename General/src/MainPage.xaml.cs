@@ -78,7 +78,7 @@ namespace General
             if (UserRank < 20)
             {
                 Scores.Text = AppSettings.GameRankScores.ToString("N0") + " | " + AppSettings.RankExp[UserRank].ToString("N0");
-                ExpAnim.To = (double)(((double)(AppSettings.GameRankScores - AppSettings.RankExp[UserRank - 1])) / (AppSettings.RankExp[UserRank] - AppSettings.RankExp[UserRank - 1]));
+                ExpAnim.To = ((double)(AppSettings.GameRankScores - AppSettings.RankExp[UserRank - 1])) / (AppSettings.RankExp[UserRank] - AppSettings.RankExp[UserRank - 1]);
             }
             else
             {
@@ -90,7 +90,7 @@ namespace General
             RecordsListUpdated = false;
 
             while (NavigationService.BackStack.Count() > 0)
-                ((App.Current as App).RootFrame as Microsoft.Phone.Controls.PhoneApplicationFrame).RemoveBackEntry();
+                (App.Current as App).RootFrame.RemoveBackEntry();
 
             (App.Current as App).CheckTile();
         }

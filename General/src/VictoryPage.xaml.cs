@@ -56,7 +56,7 @@ namespace General
             {
                 Scores.Text = AppSettings.GameRankScores.ToString("N0") + " | " + AppSettings.RankExp[rank].ToString("N0");
                 ExpAnim.To = ((double)(AppSettings.GameRankScores - AppSettings.RankExp[rank - 1]))
-                    / ((double)(AppSettings.RankExp[rank] - AppSettings.RankExp[rank - 1]));
+                    / (AppSettings.RankExp[rank] - AppSettings.RankExp[rank - 1]);
             }
             else
             {
