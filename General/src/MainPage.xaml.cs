@@ -179,7 +179,7 @@ namespace General
             DeleteButton.IsEnabled = false;
             LoadButton.IsEnabled = false;
 
-            List<SavedGameItem> items = SavedGamesLB.SelectedItems.OfType<SavedGameItem>().Select<SavedGameItem, SavedGameItem>((SavedGameItem savedGameItem) => savedGameItem).ToList();
+            List<SavedGameItem> items = SavedGamesLB.SelectedItems.OfType<SavedGameItem>().ToList();
 
             SavedGamesLB.Items.Clear();
              ListBoxItem lbit = new ListBoxItem();
@@ -229,7 +229,7 @@ namespace General
             RecordsLB.Items.Clear();
             using (SaveDataContext sc = new SaveDataContext())
             {
-                List<SaveLoad.Record> rl = sc.Records.Select(r => r).ToList();
+                List<SaveLoad.Record> rl = sc.Records.ToList();
                 rl.Sort((Record r1, Record r2) => { return r2.Score - r1.Score; });
                 for (int i = 0; i < rl.Count; i++)
                 {
