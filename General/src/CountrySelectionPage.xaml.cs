@@ -72,7 +72,7 @@ namespace General
 
         private void updateUI()
         {
-            if ((SelectedId == 0)) return;
+            if (SelectedId == 0) return;
 
             CountryTB.Text = genUtils.GetCountryName(SelectedId) + " - " 
                          + Game.world.Countries[SelectedId].TerrQuantity + " " + Lang.sq_mi;

@@ -20,14 +20,14 @@ namespace General
         {
             InitializeComponent();
             CountryNumSlider.Minimum = Math.Max(Game.humPlayers, 2);
-            if ((Game.Difficulty == 3))
+            if (Game.Difficulty == 3)
             {
                 CountryNumSlider.Value = 20;
                 CountryNumSlider.IsEnabled = false;
                 MapSizeSlider.Value = 150;
                 MapSizeSlider.IsEnabled = false;
             }
-            else if ((Game.Difficulty == 1))
+            else if (Game.Difficulty == 1)
             {
                 CountryNumSlider.Value = 5;
                 CountryNumSlider.Maximum = 5;

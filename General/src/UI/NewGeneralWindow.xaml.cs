@@ -44,7 +44,7 @@ namespace General.UI
                 genType = GenType.Admiral;
             }
             Game.CurCountry.Eco.BuyWarLord(int.Parse(AgeTB.Text), int.Parse(SkillTB.Text), int.Parse(SpeedTB.Text), genType, NameTB.Text);
-            ((((this.Parent as Grid).Parent as WarlordsPage))).Update();
+            ((this.Parent as Grid).Parent as WarlordsPage).Update();
             this.Visibility = Visibility.Collapsed;
         }
 
