@@ -121,39 +121,39 @@ namespace General.UI
 			// Selecting the leader's own order below only shows it: its units stay as the player set them.
 			this.OrdersLB.SelectionChanged -= OrdersLB_SelectionChanged;
 
-			var item3 = new OrderListItem() { Order = OrdersType.Rest, Target = 0, Content = Lang.Rest };
-			var item2 = new OrderListItem() { Order = OrdersType.Study, Target = 0, Content = Lang.Study };
+			var restItem = new OrderListItem() { Order = OrdersType.Rest, Target = 0, Content = Lang.Rest };
+			var studyItem = new OrderListItem() { Order = OrdersType.Study, Target = 0, Content = Lang.Study };
 			// Defend targets the leader's own country, while Rest and Study use target 0, which
 			// OrdersLB_SelectionChanged reads as an order that needs no units.
-			var item4 = new OrderListItem() { Order = OrdersType.Defend, Target = gen.country.ID, Content = Lang.Defend };
+			var defendItem = new OrderListItem() { Order = OrdersType.Defend, Target = gen.country.ID, Content = Lang.Defend };
 
-			this.OrdersLB.Items.Add(item3);
+			this.OrdersLB.Items.Add(restItem);
 			if (gen.Action == OrdersType.Rest)
 			{
-				this.OrdersLB.SelectedItem = item3;
+				this.OrdersLB.SelectedItem = restItem;
 			}
 
-			this.OrdersLB.Items.Add(item2);
+			this.OrdersLB.Items.Add(studyItem);
 			if (gen.Action == OrdersType.Study)
 			{
-				this.OrdersLB.SelectedItem = item2;
+				this.OrdersLB.SelectedItem = studyItem;
 			}
 
-			this.OrdersLB.Items.Add(item4);
+			this.OrdersLB.Items.Add(defendItem);
 			if (gen.Action == OrdersType.Defend)
 			{
-				this.OrdersLB.SelectedItem = item4;
+				this.OrdersLB.SelectedItem = defendItem;
 			}
 
 			if (gen.Type == GenType.Admiral)
 			{
 				// Explore also keeps target 0, which is why it is special-cased when units are
 				// assigned.
-				var item5 = new OrderListItem() { Order = OrdersType.Explore, Content = Lang.Explore };
-				this.OrdersLB.Items.Add(item5);
+				var exploreItem = new OrderListItem() { Order = OrdersType.Explore, Content = Lang.Explore };
+				this.OrdersLB.Items.Add(exploreItem);
 				if (gen.Action == OrdersType.Explore)
 				{
-					this.OrdersLB.SelectedItem = item5;
+					this.OrdersLB.SelectedItem = exploreItem;
 				}
 			}
 
