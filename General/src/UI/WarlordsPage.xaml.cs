@@ -82,9 +82,9 @@ namespace General.UI
 			this.MoraleTB.Text = Lang.Morale + (wl.Morale);
 			
 			// The slider still holds the last leader's count; fitting it to this one moves no units.
-			this.ArmyNumSlider.ValueChanged -= SoldiersNumSlider_ValueChanged;
+			this.ArmyNumSlider.ValueChanged -= ArmyNumSlider_ValueChanged;
 			UpdateGenSlider();
-			this.ArmyNumSlider.ValueChanged += SoldiersNumSlider_ValueChanged;
+			this.ArmyNumSlider.ValueChanged += ArmyNumSlider_ValueChanged;
 		}
 
 
@@ -208,7 +208,7 @@ namespace General.UI
 			UpdateGenSlider();
 		}
 
-		private void SoldiersNumSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+		private void ArmyNumSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
 			Warlord gen = ((this.GensList.SelectedItem as ListBoxItem).Content as GeneralItem).warlord;
 			int dif;
