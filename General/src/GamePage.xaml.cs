@@ -38,7 +38,7 @@ namespace General
             Game.Begin();
         }
 
-        void Game_NextPlayerTurn(Country winner)
+        void Game_NextPlayerTurn(Country nextPlayer)
         {
             var playingCountries = (from c in Game.world.Countries
                                         where (c != null && !c.IsRuledByAI && !c.IsDead)
