@@ -204,7 +204,7 @@ namespace General
             StateTB.Text = Lang.Generating;
             NextBtn.IsEnabled = false;
 
-            int size = int.Parse(CountryNumTB.Text);
+            int countriesCount = int.Parse(CountryNumTB.Text);
 
             MapCreationThread = new Thread(
                 new ThreadStart(
@@ -212,7 +212,7 @@ namespace General
                 () =>
                 {
                     // не получилось создать страны на карте, например, 10 стран на маленькой карте
-                    if (!Game.world.GenerateOnRealMap(size, GenMap.MapCanvas))
+                    if (!Game.world.GenerateOnRealMap(countriesCount, GenMap.MapCanvas))
                         return;
 
 
