@@ -124,7 +124,7 @@ namespace General
             // размер точки на реальной карте
             float pixSize = (float)480 / size;
 
-            int curPoint = 0;
+            int landPoints = 0;
 
             for (int x = 0; x < size; x++) // генератор карты
             {
@@ -153,15 +153,15 @@ namespace General
 
                     if (!g.matrix[y, x].isSeaPoint)
                     {
-                        curPoint++;
+                        landPoints++;
                     }
                 }
             }
 
-            g.SetLandAmount(curPoint);
+            g.SetLandAmount(landPoints);
 
             // слишком много воды
-            if (curPoint * 2.15 < size * size)
+            if (landPoints * 2.15 < size * size)
                 return false;
 
             WorldDrawer.DrawMap(GenMap.MapCanvas, g, false, false, false);
