@@ -119,7 +119,7 @@ namespace General
             // нарисуем реальную карту на вейбл-битмапе
             WriteableBitmap realMap = new WriteableBitmap(RealMap, null);
 
-            World g = new World(size);
+            World world = new World(size);
 
             // размер точки на реальной карте
             float pixSize = (float)480 / size;
@@ -132,14 +132,14 @@ namespace General
                 {
                     uint pix = (uint)realMap.Pixels[(int)(x * pixSize) * 480 + (int)(y * pixSize)];
                     byte r = (byte)((pix >> 16) % 256);
-                    byte g1 = (byte)((pix >> 8) % 256);
+                    byte g = (byte)((pix >> 8) % 256);
                     byte b = (byte)(pix % 256);
 
-                    g.matrix[y, x] = new PointState()
+                    world.matrix[y, x] = new PointState()
                     {
                         CurOwner = 0,
 
-                        isSeaPoint = (r + (b / 2) + g1 * 2) < 120,
+                        isSeaPoint = (r + (b / 2) + g * 2) < 120,
 
                         lastOwner = 0,
 
@@ -151,20 +151,20 @@ namespace General
                     };
 
 
-                    if (!g.matrix[y, x].isSeaPoint)
+                    if (!world.matrix[y, x].isSeaPoint)
                     {
                         landPoints++;
                     }
                 }
             }
 
-            g.SetLandAmount(landPoints);
+            world.SetLandAmount(landPoints);
 
             // слишком много воды
             if (landPoints * 2.15 < size * size)
                 return false;
 
-            WorldDrawer.DrawMap(GenMap.MapCanvas, g, false, false, false);
+            WorldDrawer.DrawMap(GenMap.MapCanvas, world, false, false, false);
             GenMap.Visibility = Visibility.Visible;
             GenMapTB.Text = Lang.Another_Map;
 
