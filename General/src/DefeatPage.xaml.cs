@@ -102,7 +102,7 @@ namespace General
             AppSettings.GameRankScores += score;
             
             int tmpRank = AppSettings.PlayerRank;
-            if (tmpRank < 20)
+            if (tmpRank < AppSettings.RankExp.Length)
             {
                 Scores.Text = AppSettings.GameRankScores.ToString("N0") + " | " + AppSettings.RankExp[tmpRank].ToString("N0"); 
                 ExpAnim.To = (AppSettings.GameRankScores - AppSettings.RankExp[tmpRank - 1]) 

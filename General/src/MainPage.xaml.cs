@@ -75,7 +75,7 @@ namespace General
             BitmapImage bmi = new BitmapImage() { UriSource = new Uri(genUtils.getRankImageUri(), UriKind.RelativeOrAbsolute) };
             RankImage.Source = bmi;
             Rank.Text = General.Utils.genUtils.GetRankName(-1);
-            if (UserRank < 20)
+            if (UserRank < AppSettings.RankExp.Length)
             {
                 Scores.Text = AppSettings.GameRankScores.ToString("N0") + " | " + AppSettings.RankExp[UserRank].ToString("N0");
                 ExpAnim.To = ((double)(AppSettings.GameRankScores - AppSettings.RankExp[UserRank - 1])) / (AppSettings.RankExp[UserRank] - AppSettings.RankExp[UserRank - 1]);

@@ -52,7 +52,7 @@ namespace General
             AppSettings.GameRankScores += receivedScr;
 
             int rank = AppSettings.PlayerRank;
-            if (rank < 20)
+            if (rank < AppSettings.RankExp.Length)
             {
                 Scores.Text = AppSettings.GameRankScores.ToString("N0") + " | " + AppSettings.RankExp[rank].ToString("N0");
                 ExpAnim.To = ((double)(AppSettings.GameRankScores - AppSettings.RankExp[rank - 1]))
