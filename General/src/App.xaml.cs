@@ -155,8 +155,7 @@ namespace General
             {
                 try
                 {
-                    var app = Current as App;
-                    app.RootFrame.Navigate(new Uri(path, UriKind.Relative));
+                    (Current as App).RootFrame.Navigate(new Uri(path, UriKind.Relative));
                 }
                 catch
                 {
