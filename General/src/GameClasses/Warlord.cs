@@ -23,7 +23,7 @@ namespace General.GameClasses
         ///  <summary>
         ///  Мапится на звание
         ///  </summary>
-        public PacketTypes.Packets.InGame.GenType Type;
+        public GenType Type;
         
         public int ID;
         /// <summary>
@@ -92,7 +92,7 @@ namespace General.GameClasses
         {
             get
             {
-                if (Type == PacketTypes.Packets.InGame.GenType.General)
+                if (Type == GenType.General)
                     return (int)(country.science.WarTech.Coeff * (1 + Speed * 0.02) * Math.Pow(Units, 0.95));
                 else
                     return (int)(country.science.Navy.Coeff * (1 + Speed * 0.02) * Math.Pow(Units * 10, 0.95));
@@ -136,7 +136,7 @@ namespace General.GameClasses
         {
             get
             {
-                if (Type == PacketTypes.Packets.InGame.GenType.Admiral)
+                if (Type == GenType.Admiral)
                     return _ships;
                 else
                     return _soldiers;
@@ -148,7 +148,7 @@ namespace General.GameClasses
                     Units = 0;
                     return;
                 }
-                if (Type == PacketTypes.Packets.InGame.GenType.Admiral)
+                if (Type == GenType.Admiral)
                     _ships = value;
                 else
                     _soldiers = value;
@@ -157,7 +157,7 @@ namespace General.GameClasses
 
         private Warlord() { }
 
-        public Warlord(Country c, PacketTypes.Packets.InGame.WarlordInfo warlordInfo)
+        public Warlord(Country c, WarlordInfo warlordInfo)
         {
 			country = c;
 			Morale = warlordInfo.Morale;
@@ -174,34 +174,34 @@ namespace General.GameClasses
 			// Action below follows the same rule.
 			switch (warlordInfo.type)
 			{
-				case PacketTypes.Packets.InGame.GenType.Admiral:
-					Type = PacketTypes.Packets.InGame.GenType.Admiral;
+				case GenType.Admiral:
+					Type = GenType.Admiral;
 					break;
-				case PacketTypes.Packets.InGame.GenType.General:
-					Type = PacketTypes.Packets.InGame.GenType.General;
+				case GenType.General:
+					Type = GenType.General;
 					break;
 			}
             // This is assigned after Type because Units routes to ships or soldiers by Type.
             Units = warlordInfo.Units;
             switch (warlordInfo.Order)
             {
-                case PacketTypes.Packets.InGame.OrdersType.Attack:
-                    Action = PacketTypes.Packets.InGame.OrdersType.Attack;
+                case OrdersType.Attack:
+                    Action = OrdersType.Attack;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Dawdle:
-                    Action = PacketTypes.Packets.InGame.OrdersType.Dawdle;
+                case OrdersType.Dawdle:
+                    Action = OrdersType.Dawdle;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Defend:
-                    Action = PacketTypes.Packets.InGame.OrdersType.Defend;
+                case OrdersType.Defend:
+                    Action = OrdersType.Defend;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Explore:
-                    Action = PacketTypes.Packets.InGame.OrdersType.Explore;
+                case OrdersType.Explore:
+                    Action = OrdersType.Explore;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Rest:
-                    Action = PacketTypes.Packets.InGame.OrdersType.Rest;
+                case OrdersType.Rest:
+                    Action = OrdersType.Rest;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Study:
-                    Action = PacketTypes.Packets.InGame.OrdersType.Study;
+                case OrdersType.Study:
+                    Action = OrdersType.Study;
                     break;
             }
 			
@@ -236,7 +236,7 @@ namespace General.GameClasses
             this.Skill = int.Parse(infoSplits[4]);
             this.Speed = int.Parse(infoSplits[5]);
             this.Units = int.Parse(infoSplits[6]);
-            this.Action = (PacketTypes.Packets.InGame.OrdersType)int.Parse(infoSplits[7]);
+            this.Action = (OrdersType)int.Parse(infoSplits[7]);
             this.Target = int.Parse(infoSplits[8]);
         }
 
@@ -248,9 +248,9 @@ namespace General.GameClasses
         public void DoSomething()
         {
             if (Morale < 90)
-                Action = PacketTypes.Packets.InGame.OrdersType.Rest;
+                Action = OrdersType.Rest;
             else
-                Action = PacketTypes.Packets.InGame.OrdersType.Study;
+                Action = OrdersType.Study;
         }
 
         public void GetUnits(int n)
@@ -310,7 +310,7 @@ namespace General.GameClasses
         {
             switch (Action)
             {
-                case PacketTypes.Packets.InGame.OrdersType.Study:
+                case OrdersType.Study:
                     // Integer division makes gains shrink with age. At 35 a study turn adds 4
                     // skill, while from 80 on it removes skill, never below 1.
                     this.Skill += 7 - Age / 10;
@@ -318,34 +318,34 @@ namespace General.GameClasses
                     // Because Skill is clamped, reaching the cap lands exactly on 100 and switches
                     // the leader to Rest.
                     if (Skill == 100)
-                        Action = PacketTypes.Packets.InGame.OrdersType.Rest;
+                        Action = OrdersType.Rest;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Rest:
+                case OrdersType.Rest:
                     // At age 35, resting adds 11 - 3 = 8 morale.
                     this.Morale += 11 - Age / 10;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Explore:
+                case OrdersType.Explore:
                     // The requested area comes from CaptureSquare, so speed, units and naval tech
                     // all scale exploration.
                     Game.world.TakeArea(this.country.ID, 0, this.CaptureSquare, true);
                     this.Morale -= 2;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Defend:
+                case OrdersType.Defend:
                     // Reassigning passes the current value through the clamp, which leaves morale
                     // unchanged.
                     this.Morale = this.Morale;
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Dawdle:
+                case OrdersType.Dawdle:
                     Morale--;
                     DoSomething();
                     break;
-                case PacketTypes.Packets.InGame.OrdersType.Attack:
+                case OrdersType.Attack:
                     // An attack without units costs 2 morale and becomes Dawdle, which costs one
                     // more on the next call and then picks Rest or Study.
                     if (Units == 0)
                     {
                         Morale -= 2;
-                        Action = PacketTypes.Packets.InGame.OrdersType.Dawdle;
+                        Action = OrdersType.Dawdle;
                     }
                     else
                     {
