@@ -68,7 +68,7 @@ namespace General.GameClasses
         //нужно только для оффлайна
         private int GetNeedMen()
         {
-            return (int)(ToNextLevel - Progress);
+            return ToNextLevel - Progress;
         }
     }
 }
