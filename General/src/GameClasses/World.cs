@@ -182,7 +182,7 @@ namespace General.GameClasses
             int k = 1;
             while (k <= countriesNum)
             {
-                if (CathPoint(k, rand.Next(size), rand.Next(size)))
+                if (CatchFreePoint(k, rand.Next(size), rand.Next(size)))
                     k++;
             }
 
@@ -292,7 +292,7 @@ namespace General.GameClasses
             int k = 1;
             while (k <= countriesNum)
             {
-                if (CathPoint(k, rand.Next(size), rand.Next(size)))
+                if (CatchFreePoint(k, rand.Next(size), rand.Next(size)))
                     k++;
             }
             GrowCountries();
@@ -560,7 +560,7 @@ namespace General.GameClasses
                 Borders[defID].Add(matrix[x, y + 1].point);
         }
 
-        bool CathPoint(int AttID, int x, int y)
+        bool CatchFreePoint(int AttID, int x, int y)
         {
             if (matrix[x, y].CurOwner != 0)
                 return false;
