@@ -229,16 +229,16 @@ namespace General.GameClasses
 
         void GrowCountries()
         {
-            bool[] c_frozen = new bool[countriesNum + 1];
+            bool[] canGrow = new bool[countriesNum + 1];
             for (int i = 0; i <= countriesNum; i++)
-                c_frozen[i] = true;
+                canGrow[i] = true;
             while (TerrAmount[0] > 0)
                 for (int i = 1; i <= countriesNum; i++)
                 {
                     if (!Generating)
                         throw new Exception("Stop generation");
-                    if (c_frozen[i])
-                        c_frozen[i] = GrowCountryFrom(i);
+                    if (canGrow[i])
+                        canGrow[i] = GrowCountryFrom(i);
                 }
         }
 
