@@ -317,7 +317,7 @@ namespace General.GameClasses
             CreateCountries();
             double lastCount = 0;
             double curCount = 100000;
-            double isCountryBalance = _landAmount / countriesNum;
+            double landPerCountry = _landAmount / countriesNum;
             int j = 0;
             int unBalancedCount = 1;
             while (unBalancedCount > 0)
@@ -335,19 +335,19 @@ namespace General.GameClasses
                     if (!Generating)
                         throw new Exception("Stop generation");
                     
-                    if (TerrAmount[i] >= isCountryBalance)
+                    if (TerrAmount[i] >= landPerCountry)
                     {
-                        lastCount += TerrAmount[i] - isCountryBalance;
+                        lastCount += TerrAmount[i] - landPerCountry;
                         Countries[i].UpdateNeighbors(this);
-                        int max = i;
+                        int smallest = i;
                         for (int k = 0; k < Countries[i].Neighbors.Count; k++)
-                            if (TerrAmount[max] > TerrAmount[Countries[i].Neighbors[k]])
-                                max = Countries[i].Neighbors[k];
-                        if (i == max)
+                            if (TerrAmount[smallest] > TerrAmount[Countries[i].Neighbors[k]])
+                                smallest = Countries[i].Neighbors[k];
+                        if (i == smallest)
                             continue;
-                        while (TerrAmount[i] > isCountryBalance && TerrAmount[max] < TerrAmount[i])
+                        while (TerrAmount[i] > landPerCountry && TerrAmount[smallest] < TerrAmount[i])
                         {
-                            if (!GrowCountry(max, i))
+                            if (!GrowCountry(smallest, i))
                                 break;
                         }
 
@@ -357,23 +357,23 @@ namespace General.GameClasses
                     else
                     {
                         unBalancedCount++;
-                        lastCount += isCountryBalance - TerrAmount[i];
+                        lastCount += landPerCountry - TerrAmount[i];
 
                         Countries[i].UpdateNeighbors(this);
-                        int max = 0;
+                        int largest = 0;
                         for (int k = 0; k < Countries[i].Neighbors.Count; k++)
-                            if (TerrAmount[max] < TerrAmount[Countries[i].Neighbors[k]])
-                                max = Countries[i].Neighbors[k];
+                            if (TerrAmount[largest] < TerrAmount[Countries[i].Neighbors[k]])
+                                largest = Countries[i].Neighbors[k];
                         for (int k = 0; k < Countries[i].SeaNeighbors.Count; k++)
                         {
-                            if (TerrAmount[max] < TerrAmount[Countries[i].SeaNeighbors[k]])
-                                max = Countries[i].SeaNeighbors[k];
+                            if (TerrAmount[largest] < TerrAmount[Countries[i].SeaNeighbors[k]])
+                                largest = Countries[i].SeaNeighbors[k];
                         }
-                        if (i == max)
+                        if (i == largest)
                             continue;
-                        while (TerrAmount[i] < isCountryBalance && TerrAmount[max] > TerrAmount[i])
+                        while (TerrAmount[i] < landPerCountry && TerrAmount[largest] > TerrAmount[i])
                         {
-                            if (!GrowCountry(i, max))
+                            if (!GrowCountry(i, largest))
                                 break;
                         }
 
