@@ -685,10 +685,10 @@ namespace General.GameClasses
             for (int i = 0; i < size; i++)
                 for (int j = 0; j < size; j++)
                 {
-                    byte temp = map[i * size + j];
-                    matrix[i, j].isSeaPoint = (temp >= 128) || (temp == 0);
+                    byte cell = map[i * size + j];
+                    matrix[i, j].isSeaPoint = (cell >= 128) || (cell == 0);
                     matrix[i, j].lastOwner = matrix[i, j].CurOwner;
-                    matrix[i, j].CurOwner = (byte)(temp >= 128 ? temp - 128 : temp);
+                    matrix[i, j].CurOwner = (byte)(cell >= 128 ? cell - 128 : cell);
                     if (matrix[i, j].lastOwner == matrix[i, j].CurOwner)
                         matrix[i, j].lastOwner = 0;
                 }
