@@ -338,12 +338,12 @@ namespace General.GameClasses
             foreach (Country r in world.Countries) { if (r == null || r.ID == 0) { continue; } TerDelta[r.ID] = -r.TerrQuantity; }
 
             //processing general logic and storings    
-            var components = from cntr in world.Countries
-                             where cntr != null && cntr.IsDead == false
-                             select cntr;
+            var aliveCountries = from cntr in world.Countries
+                                 where cntr != null && cntr.IsDead == false
+                                 select cntr;
 
             List<Warlord> armies = new List<Warlord>();
-            armies = components.Aggregate(armies, (current, cntr) => current.Concat(cntr.WarLords).ToList());
+            armies = aliveCountries.Aggregate(armies, (current, cntr) => current.Concat(cntr.WarLords).ToList());
 
             armies.Sort((w1, w2) => w2.Speed - w1.Speed);
             foreach (Warlord w in armies)
@@ -360,15 +360,15 @@ namespace General.GameClasses
 
         private static bool VictoryCheck()
         {
-            var enums = from cnt in world.Countries
-                        where cnt != null && !cnt.IsDead
-                        select cnt;
-            var alivePlayers = from c in enums
+            var aliveCountries = from cnt in world.Countries
+                                 where cnt != null && !cnt.IsDead
+                                 select cnt;
+            var alivePlayers = from c in aliveCountries
                                where c.IsRuledByAI == false
                                select c;
-            if (enums.Count() == 1 || alivePlayers.Count() == 0)
+            if (aliveCountries.Count() == 1 || alivePlayers.Count() == 0)
             {
-                Winner = enums.First();
+                Winner = aliveCountries.First();
                 if (Winner.IsRuledByAI == false)
                 {
                     MessageBox.Show(Lang.State + " " + Winner.Name + Lang.Has_Won);
