@@ -244,13 +244,13 @@ namespace General.GameClasses
 
         void GenerateWater()
         {
-            int _LAND_PER_COUNTRY = _landAmount / countriesNum;
+            int landPerCountry = _landAmount / countriesNum;
             for (int i = 1; i <= countriesNum; i++)
             {
-                if (TerrAmount[i] > _LAND_PER_COUNTRY)
+                if (TerrAmount[i] > landPerCountry)
                 {
                     Borders[0] = new List<TPoint> { Borders[i][Borders[i].Count - 1] };
-                    while (TerrAmount[i] >= _LAND_PER_COUNTRY)
+                    while (TerrAmount[i] >= landPerCountry)
                     {
                         if (!Generating)
                             throw new Exception("Stop generation");
