@@ -266,8 +266,7 @@ namespace General.GameClasses
             if (CurTurn > world.countriesNum)
             {
                 CurTurn = 0;
-                bool victory = NextYear();
-                if (victory)
+                if (NextYear())
                 {
                     CurTurn = Winner.ID;
                     return;
